@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Smart.RalvaLio;
-using Smart.ICView;
 using System.Data.SqlClient;
 
 namespace Smart.NorlaRo

@@ -211,9 +211,12 @@ namespace Smart.NorlaRo
         /// </summary>
         public static void DeleteOutdatedLog()
         {
-            // GetFiles throws DirectoryNotFoundException if the logs folder has never been
-            // created, and nothing here catches it.
             DirectoryInfo di = new System.IO.DirectoryInfo(LogDirectoryPath());
+            // ログフォルダが未作成（初回起動）の場合は削除対象なし
+            if (!di.Exists)
+            {
+                return;
+            }
 
             // エラーログの削除
             FileInfo[] fErrors = di.GetFiles("*_error.log");

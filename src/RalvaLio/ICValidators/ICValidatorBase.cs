@@ -159,7 +159,7 @@ namespace Smart.RalvaLio.ICValidators
                 }
                 if (el is IICControl)
                 {
-                    ((el as IICControl).IsValid = true);
+                    (el as IICControl).IsValid = true;
                 }
             }
         }
