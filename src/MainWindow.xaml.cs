@@ -45,6 +45,18 @@ namespace Smart
         /// </summary>
         private void CreateMenu()
         {
+            // 販売管理
+
+            // 購買管理
+
+            // 債権管理
+
+            // 債務管理
+
+            // 売上分析
+
+            // マスタ
+
         }
 
         /// <summary>

@@ -703,6 +703,10 @@ namespace Smart.NorlaRo
 
         #region 検索画面
 
+        // マスタの検索画面
+
+        // 商品の検索画面
+
         #endregion
     }
 }
