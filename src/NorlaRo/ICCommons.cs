@@ -705,6 +705,54 @@ namespace Smart.NorlaRo
 
         // マスタの検索画面
 
+        /// <summary>
+        /// 検索画面で選ばれた行の番号をテキストボックスに入れ、フォーカスを移す
+        /// </summary>
+        /// <param name="target">番号を入れるテキストボックス</param>
+        /// <param name="row">選ばれた行（未選択ならnull）</param>
+        /// <param name="column">番号の列名</param>
+        private static void SetKensakuResult(ICTextBox target, DataRow row, string column)
+        {
+            if (null == row)
+            {
+                return;
+            }
+            target.ICSetValue(row[column]);
+            target.Focus();
+        }
+
+        /// <summary>
+        /// 得意先検索画面を開き、選ばれた得意先番号を入れる
+        /// </summary>
+        public static void ShowDialogTokuisakiKensaku(ICTextBox target)
+        {
+            SetKensakuResult(target, Pages.Master.TokuisakiKensaku.ShowDialog(false), "clientNO");
+        }
+
+        /// <summary>
+        /// 請求先検索画面を開き、選ばれた請求先番号を入れる
+        /// </summary>
+        public static void ShowDialogSeikyusakiKensaku(ICTextBox target)
+        {
+            SetKensakuResult(target, Pages.Master.SeikyusakiKensaku.ShowDialog(false), "clientNO");
+        }
+
+        /// <summary>
+        /// 仕入先検索画面を開き、選ばれた仕入先番号を入れる
+        /// </summary>
+        public static void ShowDialogShiiresakiKensaku(ICTextBox target)
+        {
+            SetKensakuResult(target, Pages.Master.ShiiresakiKensaku.ShowDialog(string.Empty, false), "supplierNO");
+        }
+
+        /// <summary>
+        /// 材質検索画面を開き、選ばれた材質番号を入れる
+        /// </summary>
+        public static void ShowDialogZaishitsuKensaku(ICTextBox target)
+        {
+            SetKensakuResult(target, Pages.Master.ZaishitsuKensaku.ShowDialog(string.Empty, string.Empty, false), "materialNO");
+        }
+
         // 商品の検索画面
 
         #endregion

@@ -78,7 +78,7 @@ SELECT
     ,c.cdate --作成日時
     ,c.udate --更新日時
     ,c.clientCD --得意先CD
-    ,c.adr1 +' '+ c.adr2 AS adr_all
+    ,ISNULL(c.adr1,'') +' '+ ISNULL(c.adr2,'') AS adr_all
 FROM 
 	m_client c	                                            --得意先
 	--LEFT OUTER JOIN m_client s ON c.clientCD = s.clientCD   --請求先

@@ -7,11 +7,9 @@ using System.Data;
 using System.Diagnostics;
 using ActiveReportsViewer = Smart.Reports.Viewer;
 using System.Text;
-using Smart.RalvaLio.ICValidation;
 using System.Data.SqlClient;
 using WinForms = System.Windows.Forms;
 using Smart.NorlaRo;
-using Smart.SoapWebService;
 using System.Windows.Controls;
 
 namespace Smart.Pages.Master
