@@ -56,6 +56,10 @@ namespace Smart
             // 売上分析
 
             // マスタ
+            AddMenu(spMaster, "得意先マスタ", () => new TokuisakiMaster());
+            AddMenu(spMaster, "仕入先マスタ", () => new ShiiresakiMaster());
+            AddMenu(spMaster, "材質マスタ", () => new ZaishitsuMaster());
+            AddMenu(spMaster, "計算マスタ", () => new KeisanMaster());
 
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using Smart.NorlaRo;
 using Smart.Reports;
 using Xunit;
 
@@ -60,6 +61,19 @@ namespace Smart.Tests
             Assert.Equal("材質マスタ一覧表\tテスト株式会社", lines[0]);
             Assert.Contains("1\tK5\t1\tAフルート\t2024/03/05\t2024/04/01", lines);
             Assert.Contains("2\tC5\t\t\t2024/05/06\t2024/05/07", lines);
+        }
+
+        [Fact]
+        public void 区分NOは区分マスタの分類の番号で両方の呼び方が一致する()
+        {
+            Assert.Equal(new[] { 1, 2, 3, 10, 12, 13, 14 }, new[] {
+                const_DivID.DIV_SHOHIZEI, const_DivID.DIV_ZEIGAKU_KEISAN, const_DivID.DIV_SHOHIZEI_HASU_SHORI,
+                const_DivID.DIV_SEIKYUU_SHO_HAKKO, const_DivID.DIV_KAISHU, const_DivID.DIV_KAISHU_SITE,
+                const_DivID.DIV_RYOSHU_SHO_HAKKO }.Select(d => (int)d));
+            Assert.Equal((int)const_DivID.DIV_SHOHIZEI, ICCommonDivType.消費税区分);
+            Assert.Equal((int)const_DivID.DIV_ZEIGAKU_KEISAN, ICCommonDivType.税額計算区分);
+            Assert.Equal((int)const_DivID.DIV_SHOHIZEI_HASU_SHORI, ICCommonDivType.税端数処理区分__税金_);
+            Assert.Equal(19, ICCommonDivType.部門区分パターン1);
         }
     }
 }

@@ -1,5 +1,6 @@
 using Smart.RalvaLio;
 using Smart.NorlaRo;
+using ICValidators = Smart.RalvaLio.ICValidators;
 using System;
 using System.Collections.Generic;
 using System.Data;

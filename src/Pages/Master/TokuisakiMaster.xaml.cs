@@ -192,9 +192,9 @@ namespace Smart.Pages.Master
             cmd.AddParameter("@tel", telNo.Text);
             cmd.AddParameter("@FAX", faxNo.Text);
             cmd.AddParameter("@saleinputbiko", saleInputBiko.Text);
-            // Unlike the insert, the billing key is always looked up by number here, which works
-            // for a self-billing customer because the row already exists under its own number.
-            cmd.AddParameter("@claimclientCD", ICCommonQuery.GetClientCD(seikyuuNo));
+            // As in the insert, a self-billing customer points at its own key: its row still holds
+            // the old number until this update, so a changed number could not be looked up.
+            cmd.AddParameter("@claimclientCD", string.Equals(tokuiNo.Text, seikyuuNo.Text) ? tokuiCd.Text : ICCommonQuery.GetClientCD(seikyuuNo));
             cmd.AddParameter("@cutoffdate1", shimeDate1.Text);
             cmd.AddParameter("@cutoffdate2", shimeDate2.Text);
             cmd.AddParameter("@cutoffdate3", shimeDate3.Text);

@@ -8,8 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using Smart.RalvaLio;
-using Smart.RalvaLio.ICReport;
-using Smart.ICDialogs;
+using ICValidators = Smart.RalvaLio.ICValidators;
 using Smart.NorlaRo;
 
 namespace Smart.Pages.Master
