@@ -8,6 +8,7 @@ using Smart.NorlaRo;
 using Smart.Pages;
 using Smart.Pages.Common;
 using Smart.Pages.Master;
+using Smart.Pages.SaikenKanri;
 using Smart.RalvaLio;
 
 namespace Smart
@@ -50,10 +51,17 @@ namespace Smart
             // 購買管理
 
             // 債権管理
+            AddMenu(spSaikenKanri, "入金入力", () => new NyukinNyuryoku());
+            AddMenu(spSaikenKanri, "請求書発行", () => new SeikyuSyoHakkou());
+            AddMenu(spSaikenKanri, "領収書発行", () => new RyousyuSyoHakkou());
+            AddMenu(spSaikenKanri, "売掛金発行", () => new UrikakeHakkou());
+            AddMenu(spSaikenKanri, "回収予定表", () => new KaisyuYoteiHyouHakkou());
 
             // 債務管理
 
             // 売上分析
+            AddMenu(spBunseki, "得意先別順位表", () => new Pages.Bunseki.UriageBunseki(0));
+            AddMenu(spBunseki, "得意先別年間実績表", () => new Pages.Bunseki.UriageBunseki(1));
 
             // マスタ
             AddMenu(spMaster, "得意先マスタ", () => new TokuisakiMaster());

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Data;
 
 using Smart.NorlaRo;
-using Smart.ICMessages;
 using Smart.RalvaLio;
 using Smart.RalvaLio.ICValidators;
 

@@ -156,6 +156,7 @@ namespace Smart.Pages.SaikenKanri
         public static DataRow ShowDialog(string seikyuNo)
         {
             var dialog = new NyukinKensaku();
+            dialog.tb_scd.ICSetValue(seikyuNo);
             // The dialog opens preset to "uncollected only", sorted by client then deal, and
             // grouped by client.
             dialog.rbMikaisyu.IsChecked = true;

@@ -11,10 +11,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Smart.RalvaLio.ICValidators;
 using Smart.Reports;
-using Smart.Modules.PageExtension;
 using Smart.RalvaLio;
 using Smart.NorlaRo;
-using Smart.ICForms;
 using System.Diagnostics;
 
 using GrapeCity.ActiveReports;
@@ -1750,10 +1748,6 @@ WHERE
                 this.Keshikomi();
                 this.Initialize();
                 ICCommons.ShowCompleteMessageBox();
-            }
-            else
-            {
-                ICCommons.ShowDupeNoMessageBox();
             }
         }
         /// <summary>

@@ -8,6 +8,7 @@ using System.Windows.Input;
 using Smart.NorlaRo;
 using Smart.Reports;
 using Smart.RalvaLio;
+using ICValidators = Smart.RalvaLio.ICValidators;
 
 namespace Smart.Pages.SaikenKanri
 {

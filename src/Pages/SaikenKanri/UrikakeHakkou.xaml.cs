@@ -425,7 +425,7 @@ namespace Smart.Pages.SaikenKanri
             if (catchErr)
             {
                 // 請求先範囲入力チェック
-                catchErr &= CommonValidate.IsValidFromTo(tbSeikyusakiNo_f, tbSeikyusakiNo_t, "仕入先の範囲が正しくありません");
+                catchErr &= CommonValidate.IsValidFromTo(tbSeikyusakiNo_f, tbSeikyusakiNo_t, "請求先の範囲が正しくありません");
             }
             //　エラー状態の場合は、処理停止
             if (!catchErr) return;
