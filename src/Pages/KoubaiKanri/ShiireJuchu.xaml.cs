@@ -549,7 +549,7 @@ namespace Smart.Pages.KoubaiKanri
         /// </summary>
         private void tbZaishitsuNO_ICValueChanged(object sender, EventArgs e)
         {
-            ICCommonQuery.SetMaterialsName(tbZaishitsuNO, tbZaishitsuName);
+            ICCommonQuery.SetMaterialsName(tbZaishitsuNO, tbZaishitsuName, null);
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ LEFT OUTER JOIN m_item      AS item        ON tbuy.itemcd      = item.itemcd
 LEFT OUTER JOIN m_supplier  AS supplier    ON tbuy.suppliercd  = supplier.suppliercd
 
 LEFT OUTER JOIN m_materials AS materials   ON torder.materialCD = materials.materialcd
-LEFT OUTER JOIN m_div       AS materialdiv ON 6 = materialdiv.divNO AND materials.materialCD = materialdiv.divCD
+LEFT OUTER JOIN m_div       AS materialdiv ON 6 = materialdiv.divNO AND materials.materialdiv = materialdiv.divCD
 LEFT OUTER JOIN m_div       AS iodiv       ON 5 = iodiv.divNO       AND torder.IOdiv = iodiv.divCD
 LEFT OUTER JOIN m_div       AS patterndiv  ON 4 = patterndiv.divNO  AND torder.patternCD = patterndiv.divCD
 WHERE tbuy.ddate IS NULL

@@ -8,9 +8,6 @@ using System.Windows.Input;
 using Smart.RalvaLio;
 using Smart.RalvaLio.ICValidators;
 using Smart.NorlaRo;
-using Smart.NorlaRo.ICResourceIDs;
-using Smart.NorlaRo.Layouts;
-using Smart.Models;
 using Smart.Pages.SaimuKanri;
 using Smart.Reports;
 using Keys = System.Windows.Input.Key;
@@ -121,7 +118,7 @@ namespace Smart.Pages.SaimuKanri
         }
 
         /// <summary>
-        /// 請求先No Enter/Up/Down時処理(全ボタン)
+        /// 仕入先No Enter/Up/Down時処理(全ボタン)
         /// </summary>
         /// <param name="sender">イベント発行オブジェクト</param>
         /// <param name="e">イベント</param>
@@ -129,9 +126,8 @@ namespace Smart.Pages.SaimuKanri
         {
             if (ICCommons.IsKeyDown_Up(e))
             {
-                // The up-key lookup opens the billing-party search for the box that raised the
-                // event.
-                ICCommons.ShowDialogSeikyusakiKensaku((ICTextBox)sender);
+                // The up-key lookup opens the supplier search for the box that raised the event.
+                ICCommons.ShowDialogShiiresakiKensaku((ICTextBox)sender);
             }
         }
 

@@ -11,7 +11,7 @@ using Smart.RalvaLio.ICValidators;
 
 namespace Smart.Pages.SaimuKanri
 {
-	public partial class SiiresakiGetsuziTeisei : RalvaLio.ICPage
+	public partial class SiiresakiGetsuziTeisei : ICPage
 	{
 
 		#region フィールド
@@ -324,8 +324,8 @@ WHERE
 				return;
 			}
 
-			// A lookup needs both keys. With no month entered, nothing is loaded yet.
-			if (!string.IsNullOrEmpty(tb_nengetu.Text) && !SelectDB())
+			// A lookup needs both keys. With no supplier or no month entered, nothing is loaded yet.
+			if (!string.IsNullOrEmpty(tb_siirecd_teisei.Text) && !string.IsNullOrEmpty(tb_nengetu.Text) && !SelectDB())
 			{
 				ICCommons.ShowNoDataMessageBox();
 				// Initialize blanks every amount and resets the month to today, so the user cannot

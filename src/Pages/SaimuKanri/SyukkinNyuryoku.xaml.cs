@@ -1001,7 +1001,7 @@ WHERE
             //「未入力チェック（漏れチェック）」と「入力値検証」を同時にしない。
             //「未入力エラー」と「入力値検証エラー」を同時に画面表示しない。
             //（どちらかが表示している間は、もう一方のメッセージ表示は保留。）
-            if (!ICValidators.ICValidatorBase.Validate(this.inputArea))
+            if (!RalvaLio.ICValidators.ICValidatorBase.Validate(this.inputArea))
             {
                 return false;
             }
