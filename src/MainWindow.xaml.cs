@@ -7,7 +7,9 @@ using System.Windows.Navigation;
 using Smart.NorlaRo;
 using Smart.Pages;
 using Smart.Pages.Common;
+using Smart.Pages.KoubaiKanri;
 using Smart.Pages.Master;
+using Smart.Pages.SaimuKanri;
 using Smart.RalvaLio;
 
 namespace Smart
@@ -48,10 +50,14 @@ namespace Smart
             // 販売管理
 
             // 購買管理
+            AddMenu(spKoubaiKanri, "仕入入力", () => new ShiireNyuryoku());
 
             // 債権管理
 
             // 債務管理
+            AddMenu(spSaimuKanri, "出金入力", () => new SyukkinNyuryoku());
+            AddMenu(spSaimuKanri, "買掛金発行", () => new KaikakeHakkou());
+            AddMenu(spSaimuKanri, "仕入先月次訂正", () => new SiiresakiGetsuziTeisei());
 
             // 売上分析
 
