@@ -23,6 +23,22 @@ namespace Smart.NorlaRo
         #endregion 初期化処理
 
 
+        #region 区分
+
+        /// <summary>
+        /// 区分マスタ（m_div）の区分番号
+        /// </summary>
+        public static class DIV_TYPE
+        {
+            /// <summary>型式区分</summary>
+            public const int PATTERN = 4;
+            /// <summary>寸法区分</summary>
+            public const int IO = 5;
+        }
+
+        #endregion 区分
+
+
         #region プロパティ
 
         /// <summary>

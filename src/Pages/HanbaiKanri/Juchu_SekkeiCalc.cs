@@ -287,10 +287,16 @@ namespace Smart.Pages.HanbaiKanri
         /// <remarks></remarks>
         public static SekkeiSunpo CalcSheetCal(int patternCD, int IOdiv/*内外区分*/, int length, int width, int height, int materialCD)
         {
-            SekkeiSunpo result = new SekkeiSunpo(0);
-            
             // Only the first matching calculation row is used.
-            DataRow m_calc = SelectMCalc(patternCD, IOdiv, materialCD);
+            return CalcSheetCal(SelectMCalc(patternCD, IOdiv, materialCD), IOdiv, length, width, height);
+        }
+
+        /// <summary>
+        /// 計算マスタ（m_clac）の行からシート寸法を計算します。
+        /// </summary>
+        public static SekkeiSunpo CalcSheetCal(DataRow m_calc, int IOdiv/*内外区分*/, int length, int width, int height)
+        {
+            SekkeiSunpo result = new SekkeiSunpo(0);
 
             bool is_InnerSunpo = (0 == IOdiv); //寸法区分 0内寸=1 1外寸法=2 
 
