@@ -11,11 +11,8 @@ using System.Diagnostics;
 using System.Windows.Threading;
 using System.Data.SqlClient;
 using GrapeCity.ActiveReports;
-using GrapeCity.ActiveReports.SectionReportModel;
 using Smart.RalvaLio;
 using Smart.NorlaRo;
-using Smart.Components;
-using Smart.GridColumnHeaderSearch;
 using Smart.Reports;
 
 namespace Smart.Pages.HanbaiKanri

@@ -904,4 +904,17 @@ WHERE tsale.ddate IS NULL
                     && string.IsNullOrEmpty(this.tbFuka_t.Text);
         }
     }
+
+    /// <summary>
+    /// 寸法区分（コンボの並び。内寸・外寸は t_order.IOdiv の値）
+    /// </summary>
+    public enum EnumSunpoKubun
+    {
+        /// <summary>内寸</summary>
+        Uchiwa = 0,
+        /// <summary>外寸</summary>
+        Sotowa = 1,
+        /// <summary>発注（シート寸法）</summary>
+        Hachu = 2,
+    }
 }

@@ -17,7 +17,7 @@ namespace Smart.Pages.HanbaiKanri
    /// <summary>
    /// 売上履歴.xaml の相互作用ロジック
    /// </summary>
-   public partial class UriageRireki : Smart.NorlaRo.ICPopupWindow
+   public partial class UriageRireki : ICPopupWindow
    {
       #region メンバ変数
       /// <summary>
@@ -286,7 +286,7 @@ namespace Smart.Pages.HanbaiKanri
       #region make_list リストの作成
       private void make_list()
       {
-         if (!ICValidators.ICValidatorBase.Validate(this.inputArea))
+         if (!ICValidatorBase.Validate(this.inputArea))
          {
             return;
          }
