@@ -7,6 +7,7 @@ using System.Windows.Navigation;
 using Smart.NorlaRo;
 using Smart.Pages;
 using Smart.Pages.Common;
+using Smart.Pages.HanbaiKanri;
 using Smart.Pages.Master;
 using Smart.RalvaLio;
 
@@ -46,6 +47,10 @@ namespace Smart
         private void CreateMenu()
         {
             // 販売管理
+            AddMenu(spHanbaiKanri, "受注入力", () => new JuchuNyuryoku(false));
+            AddMenu(spHanbaiKanri, "受注伝票印刷", () => new JuchuNyuryoku(true));
+            AddMenu(spHanbaiKanri, "売上入力", () => new UriageNyuryoku());
+            AddMenu(spHanbaiKanri, "伝票発行", () => new DenpyoHakkou());
 
             // 購買管理
 

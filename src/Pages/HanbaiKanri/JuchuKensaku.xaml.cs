@@ -147,7 +147,7 @@ WHERE torder.ddate IS NULL
                 cmd.AddIsNotNullOrEmpty(" AND torder.height >= {0} ", "@sunpoHukasaFrom", tbFuka_f.Text);
                 cmd.AddIsNotNullOrEmpty(" AND torder.height <= {0} ", "@sunpoHukasaTo", tbFuka_t.Text);
 
-                // 外寸（IOdiv "0"）内寸（IOdiv "1"）指定されているときに限り検索対象とする
+                // 内寸（IOdiv "0"）外寸（IOdiv "1"）指定されているときに限り検索対象とする
                 // 外寸入力かつ内寸未入力、またはその反対にならない
                 if (cbbSunpoKubun.SelectedIndex == 0 && !IsNullOrEmptyAllSunpo())
                 {
@@ -392,21 +392,19 @@ WHERE torder.ddate IS NULL
                         dr["orderby_key1"] = string.Empty;
                         dr["orderby_key2"] = string.Empty;
                         dr["groupby_key"] = string.Empty;
-                        // Remove(10) keeps the first ten characters of the date text. It throws if
-                        // the value is shorter, for example when it is null and becomes an empty
-                        // string.
-                        dr["deliverydate"] = ICCommons.ObjectToString(dr["deliverydate"]).Remove(10);
-                        dr["orderdate"] = ICCommons.ObjectToString(dr["orderdate"]).Remove(10);
+                        // Remove(10) keeps the first ten characters of the date text; an empty
+                        // date (null) stays empty.
+                        dr["deliverydate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(dr["deliverydate"])) ? "" : ICCommons.ObjectToString(dr["deliverydate"]).Remove(10);
+                        dr["orderdate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(dr["orderdate"])) ? "" : ICCommons.ObjectToString(dr["orderdate"]).Remove(10);
                     }
                     string[] colNm = { "\"納期\"", "\"受注日\"", "\"得番\"", "\"得意先\"", "\"商番\"", "\"商品\"", "\"受注番号\""
                                         , "\"受注数\"", "\"受注単価\"", "\"金額\"", "\"段種\"", "\"材質\"", "\"型式\""
                                         , "\"寸法\"", "\"長\"", "\"巾\"", "\"深\"", "\"受注備考\"" ,"\"仕番\""
                                         , "\"仕入先\"", "\"ｼｰﾄ寸法(長)\"", "\"ｼｰﾄ寸法(巾)\"", "\"売上日\"", "\"売上数\"", "\"売上単価\"", "\"金額\"" };
 
-                    // Column 17 of the copy is biko; dropping it leaves 28 columns, while colNm
-                    // holds 26 headers, so headers and data match only in the order that
-                    // ICCommons.FileWriter applies.
-                    int[] colNo = { 17 };
+                    // Column 18 of the copy is sheetm2, which has no header; dropping it lines biko
+                    // and the later columns up with colNm's 26 headers.
+                    int[] colNo = { 18 };
                     dtDest = ICCommons.DelColum(dtDest, colNo);
                     //パス指定無し、現在の日時＋固定値でにて作成
                     string dlFileName = "受注一覧表" + "_" + DateTime.Now.ToString("yyyyMMddHHmmss");

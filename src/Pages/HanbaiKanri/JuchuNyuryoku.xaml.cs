@@ -1379,9 +1379,10 @@ WHERE o.ddate IS NULL AND o.orderNo = @orderNo ; ";
             // From the master the order number is filled from the dummy column, which is null, so
             // the screen stays in new-order mode.
             this.tbOrderNo.ICSetValue(r[fromMaster ? "dummy" : "orderNO"]);
-            // A client already entered is kept; the client from the item's sale row is only used
-            // when the box is empty.
-            if (string.IsNullOrEmpty(tbClientNO.Text))
+            // A loaded order always shows its own client. From the item master, a client already
+            // entered is kept and the client from the item's sale row is only used when the box
+            // is empty.
+            if (!fromMaster || string.IsNullOrEmpty(tbClientNO.Text))
             { //得意先に値がなければ商品マスタの得意先登録値を採用する。
                 this.tbClientNO.ICSetValue(r[fromMaster ? "clientNO" : "clientNO"]);
             }

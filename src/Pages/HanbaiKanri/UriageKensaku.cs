@@ -739,7 +739,7 @@ LEFT OUTER JOIN m_item      AS item        ON tsale.itemcd      = item.itemcd
 LEFT OUTER JOIN m_client    AS client      ON tsale.clientcd    = client.clientcd
 LEFT OUTER JOIN m_client    AS seikyu      ON client.claimclientCD = seikyu.clientcd
 LEFT OUTER JOIN m_materials AS materials   ON torder.materialCD = materials.materialcd
-LEFT OUTER JOIN m_div       AS materialdiv ON 6 = materialdiv.divNO AND materials.materialCD = materialdiv.divCD
+LEFT OUTER JOIN m_div       AS materialdiv ON 6 = materialdiv.divNO AND materials.materialdiv = materialdiv.divCD
 LEFT OUTER JOIN m_div       AS iodiv       ON 5 = iodiv.divNO       AND torder.IOdiv = iodiv.divCD
 LEFT OUTER JOIN m_div       AS patterndiv  ON 4 = patterndiv.divNO  AND torder.patternCD = patterndiv.divCD
 LEFT OUTER JOIN c_Bundle    AS bundle      ON tsale.clientcd = bundle.clientcd AND bundle.ddate IS NULL AND bundle.edate <= tsale.saledate AND bundle.pdate >= tsale.saledate

@@ -3093,9 +3093,8 @@ WHERE
                 }
                 else if (s_shskbn == "1")
                 {
-                    // Math.Round with no mode argument uses banker's rounding, so 12.5 becomes 12
-                    // and 13.5 becomes 14.
-                    dt_tax = Math.Round(dt_sum * de_tax, 0);
+                    // 四捨五入（12.5 は 13）
+                    dt_tax = Math.Round(dt_sum * de_tax, 0, MidpointRounding.AwayFromZero);
                 }
                 else if (s_shskbn == "2")
                 {
