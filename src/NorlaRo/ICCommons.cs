@@ -756,39 +756,23 @@ namespace Smart.NorlaRo
         // 商品の検索画面
 
         /// <summary>
-        /// 商品検索画面を開き、選んだ商品の番号を入れてフォーカスを移す
+        /// 商品検索画面を開き、選ばれた商品番号を入れる
         /// </summary>
-        /// <param name="tb">商品番号</param>
-        public static void ShowDialogSyohinKensaku(ICTextBox tb)
+        public static void ShowDialogSyohinKensaku(ICTextBox target)
         {
-            if (SetSyohinNO(tb))
-            {
-                tb.Focus();
-            }
+            SetKensakuResult(target, Pages.HanbaiKanri.SyohinKensaku.ShowDialog(), "itemNO");
         }
 
         /// <summary>
-        /// 売上入力用：商品検索画面を開き、選んだ商品の番号を入れる（フォーカスは呼び出し元が品名へ移す）
+        /// 売上入力用：商品検索画面を開き、選ばれた商品番号を入れる（フォーカスは呼び出し元が品名へ移す）
         /// </summary>
-        /// <param name="tb">商品番号</param>
-        public static void ShowDialogSyohinKensakuUri(ICTextBox tb)
-        {
-            SetSyohinNO(tb);
-        }
-
-        /// <summary>
-        /// 商品検索画面で選んだ商品の番号を入れる（名称等は ICValueChanged で入る）
-        /// </summary>
-        /// <returns>選んだときは true</returns>
-        private static bool SetSyohinNO(ICTextBox tb)
+        public static void ShowDialogSyohinKensakuUri(ICTextBox target)
         {
             DataRow row = Pages.HanbaiKanri.SyohinKensaku.ShowDialog();
-            if (null == row)
+            if (null != row)
             {
-                return false;
+                target.ICSetValue(row["itemNO"]);
             }
-            tb.ICSetValue(ObjectToString(row["itemNO"]));
-            return true;
         }
 
         #endregion
