@@ -755,6 +755,26 @@ namespace Smart.NorlaRo
 
         // 商品の検索画面
 
+        /// <summary>
+        /// 商品検索画面を開き、選ばれた商品番号を入れる
+        /// </summary>
+        public static void ShowDialogSyohinKensaku(ICTextBox target)
+        {
+            SetKensakuResult(target, Pages.HanbaiKanri.SyohinKensaku.ShowDialog(), "itemNO");
+        }
+
+        /// <summary>
+        /// 売上入力用：商品検索画面を開き、選ばれた商品番号を入れる（フォーカスは呼び出し元が品名へ移す）
+        /// </summary>
+        public static void ShowDialogSyohinKensakuUri(ICTextBox target)
+        {
+            DataRow row = Pages.HanbaiKanri.SyohinKensaku.ShowDialog();
+            if (null != row)
+            {
+                target.ICSetValue(row["itemNO"]);
+            }
+        }
+
         #endregion
     }
 }
