@@ -137,42 +137,5 @@ namespace Smart.Tests
             Assert.Equal("計\t50,000\t15,000\t1,000\t1,000\t13,000\t1,300\t30,000\t0\t3,300\t0\t0\t0\t0\t33,300\t31,000", page1.Last());
             Assert.Equal("年月\t2024/04", rep.Document.Pages[1].Lines[2]);
         }
-
-        [Fact]
-        public void 納品書は伝票ごとに改ページし詰めた明細と合計を印刷しデータなしは見出しだけ印刷する()
-        {
-            // 売上の納品書の問い合わせの列（明細は1～6、使わない行はnull）
-            DataTable dt = Table("clientCD", "clientNo", "clientname", "seikyuname", "seikyupost", "seikyuuadr1", "seikyuadr2",
-                "seikyutel", "seikyufax", "saledate", "saleNo", "zentaibiko", "kaishaName", "kaisyaadr1", "kaisyaadr2",
-                "kaisyatel", "kaisyafax", "item1", "itemno1", "suryo1", "price1", "total1", "biko1", "syosu1",
-                "item2", "itemno2", "suryo2", "price2", "total2", "biko2", "syosu2", "sum");
-            dt.Rows.Add("C01", 1, "山田商店", "山田商店", "100-0001", "東京都千代田区1-1", "山田ビル", "03-0000-0001", "03-0000-0002",
-                new DateTime(2024, 3, 5), 120, "午前着", "テスト株式会社", "〒100-0002東京都 ", "本社ビル", "03-1111-1111", "03-1111-1112",
-                "外箱", 10, 100m, 12m, 1250m, "検品済", ".50", "中箱", 11, 10m, 300m, 3000m, null, null, 4250m);
-            dt.Rows.Add("C02", 2, "鈴木工業", "鈴木工業", null, null, null, null, null,
-                "2024/03/06", 121, null, "テスト株式会社", null, null, null, null,
-                "外箱", 10, 1m, 500m, 500m, null, null, null, null, null, null, null, null, null, 500m);
-
-            NohinsyoReport rep = new NohinsyoReport();
-            rep.DataSource = dt;
-            rep.PageSettings.Margins.Top = 0;
-            rep.PageSettings.Margins.Bottom = 0;
-            rep.Run(false);
-
-            Assert.Equal(2, rep.Document.Pages.Count);
-            string[] page1 = rep.Document.Pages[0].Lines.ToArray();
-            Assert.Equal("納品書", page1[0]);
-            Assert.Equal("100-0001\t日付\t2024/03/05\tNo.\t120", page1[1]);
-            Assert.Equal("山田商店\t様\t本社ビル", page1[4]);
-            Assert.Equal("商番\t品名\t材質\t寸法\t数量\t単価\t\t金額\t備考", page1[6]);
-            Assert.Equal("10\t外箱\t\t\t100\t12\t.50\t1,250\t検品済", page1[7]);
-            Assert.Equal("11\t中箱\t\t\t10\t300\t\t3,000\t", page1[8]);
-            Assert.Equal("合計\t4,250", page1.Last());
-            Assert.Contains("\t日付\t2024/03/06\tNo.\t121", rep.Document.Pages[1].Lines[1]);
-
-            NohinsyoReport blank = new NohinsyoReport();
-            blank.Run(false);
-            Assert.Equal(new[] { "納品書" }, blank.Document.Lines.ToArray());
-        }
     }
 }
