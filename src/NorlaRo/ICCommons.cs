@@ -410,11 +410,11 @@ namespace Smart.NorlaRo
         }
 
         /// <summary>
-        /// 行の列の値を数値にする
+        /// 行の列の値を数値にする。行がない（null）場合は0
         /// </summary>
         public static decimal ToDecimal(DataRow row, string column)
         {
-            return ObjectToDecimal(row[column]);
+            return null == row ? 0 : ObjectToDecimal(row[column]);
         }
 
         /// <summary>
