@@ -8,7 +8,9 @@ using Smart.NorlaRo;
 using Smart.Pages;
 using Smart.Pages.Common;
 using Smart.Pages.HanbaiKanri;
+using Smart.Pages.KoubaiKanri;
 using Smart.Pages.Master;
+using Smart.Pages.SaimuKanri;
 using Smart.RalvaLio;
 
 namespace Smart
@@ -53,10 +55,14 @@ namespace Smart
             AddMenu(spHanbaiKanri, "伝票発行", () => new DenpyoHakkou());
 
             // 購買管理
+            AddMenu(spKoubaiKanri, "仕入入力", () => new ShiireNyuryoku());
 
             // 債権管理
 
             // 債務管理
+            AddMenu(spSaimuKanri, "出金入力", () => new SyukkinNyuryoku());
+            AddMenu(spSaimuKanri, "買掛金発行", () => new KaikakeHakkou());
+            AddMenu(spSaimuKanri, "仕入先月次訂正", () => new SiiresakiGetsuziTeisei());
 
             // 売上分析
 
