@@ -7,8 +7,11 @@ using System.Windows.Navigation;
 using Smart.NorlaRo;
 using Smart.Pages;
 using Smart.Pages.Common;
+using Smart.Pages.HanbaiKanri;
+using Smart.Pages.KoubaiKanri;
 using Smart.Pages.Master;
 using Smart.Pages.SaikenKanri;
+using Smart.Pages.SaimuKanri;
 using Smart.RalvaLio;
 
 namespace Smart
@@ -47,8 +50,13 @@ namespace Smart
         private void CreateMenu()
         {
             // 販売管理
+            AddMenu(spHanbaiKanri, "受注入力", () => new JuchuNyuryoku(false));
+            AddMenu(spHanbaiKanri, "受注伝票印刷", () => new JuchuNyuryoku(true));
+            AddMenu(spHanbaiKanri, "売上入力", () => new UriageNyuryoku());
+            AddMenu(spHanbaiKanri, "伝票発行", () => new DenpyoHakkou());
 
             // 購買管理
+            AddMenu(spKoubaiKanri, "仕入入力", () => new ShiireNyuryoku());
 
             // 債権管理
             AddMenu(spSaikenKanri, "入金入力", () => new NyukinNyuryoku());
@@ -58,6 +66,9 @@ namespace Smart
             AddMenu(spSaikenKanri, "回収予定表", () => new KaisyuYoteiHyouHakkou());
 
             // 債務管理
+            AddMenu(spSaimuKanri, "出金入力", () => new SyukkinNyuryoku());
+            AddMenu(spSaimuKanri, "買掛金発行", () => new KaikakeHakkou());
+            AddMenu(spSaimuKanri, "仕入先月次訂正", () => new SiiresakiGetsuziTeisei());
 
             // 売上分析
             AddMenu(spBunseki, "得意先別順位表", () => new Pages.Bunseki.UriageBunseki(0));

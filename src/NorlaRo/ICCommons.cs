@@ -410,11 +410,11 @@ namespace Smart.NorlaRo
         }
 
         /// <summary>
-        /// 行の列の値を数値にする
+        /// 行の列の値を数値にする。行がない（null）場合は0
         /// </summary>
         public static decimal ToDecimal(DataRow row, string column)
         {
-            return ObjectToDecimal(row[column]);
+            return null == row ? 0 : ObjectToDecimal(row[column]);
         }
 
         /// <summary>
@@ -754,6 +754,26 @@ namespace Smart.NorlaRo
         }
 
         // 商品の検索画面
+
+        /// <summary>
+        /// 商品検索画面を開き、選ばれた商品番号を入れる
+        /// </summary>
+        public static void ShowDialogSyohinKensaku(ICTextBox target)
+        {
+            SetKensakuResult(target, Pages.HanbaiKanri.SyohinKensaku.ShowDialog(), "itemNO");
+        }
+
+        /// <summary>
+        /// 売上入力用：商品検索画面を開き、選ばれた商品番号を入れる（フォーカスは呼び出し元が品名へ移す）
+        /// </summary>
+        public static void ShowDialogSyohinKensakuUri(ICTextBox target)
+        {
+            DataRow row = Pages.HanbaiKanri.SyohinKensaku.ShowDialog();
+            if (null != row)
+            {
+                target.ICSetValue(row["itemNO"]);
+            }
+        }
 
         #endregion
     }
