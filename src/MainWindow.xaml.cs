@@ -10,6 +10,7 @@ using Smart.Pages.Common;
 using Smart.Pages.HanbaiKanri;
 using Smart.Pages.KoubaiKanri;
 using Smart.Pages.Master;
+using Smart.Pages.SaikenKanri;
 using Smart.Pages.SaimuKanri;
 using Smart.RalvaLio;
 
@@ -58,6 +59,11 @@ namespace Smart
             AddMenu(spKoubaiKanri, "仕入入力", () => new ShiireNyuryoku());
 
             // 債権管理
+            AddMenu(spSaikenKanri, "入金入力", () => new NyukinNyuryoku());
+            AddMenu(spSaikenKanri, "請求書発行", () => new SeikyuSyoHakkou());
+            AddMenu(spSaikenKanri, "領収書発行", () => new RyousyuSyoHakkou());
+            AddMenu(spSaikenKanri, "売掛金発行", () => new UrikakeHakkou());
+            AddMenu(spSaikenKanri, "回収予定表", () => new KaisyuYoteiHyouHakkou());
 
             // 債務管理
             AddMenu(spSaimuKanri, "出金入力", () => new SyukkinNyuryoku());
@@ -65,6 +71,8 @@ namespace Smart
             AddMenu(spSaimuKanri, "仕入先月次訂正", () => new SiiresakiGetsuziTeisei());
 
             // 売上分析
+            AddMenu(spBunseki, "得意先別順位表", () => new Pages.Bunseki.UriageBunseki(0));
+            AddMenu(spBunseki, "得意先別年間実績表", () => new Pages.Bunseki.UriageBunseki(1));
 
             // マスタ
             AddMenu(spMaster, "得意先マスタ", () => new TokuisakiMaster());
