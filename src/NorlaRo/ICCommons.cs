@@ -466,7 +466,8 @@ namespace Smart.NorlaRo
         /// </summary>
         public static int Last5or10Day(DateTime d)
         {
-            int day = Math.Min(30, d.Day / 5 * 5);
+            // 月末日（2月28日など）は月末締め
+            int day = 1 == d.AddDays(1).Day ? 30 : Math.Min(30, d.Day / 5 * 5);
             // 5日より前は前月末締め
             return 0 == day ? 30 : day;
         }

@@ -368,6 +368,10 @@ namespace Smart.Tests
             Assert.Equal(25, ICCommons.Last5or10Day(new DateTime(2024, 3, 29)));
             Assert.Equal(30, ICCommons.Last5or10Day(new DateTime(2024, 3, 30)));
             Assert.Equal(30, ICCommons.Last5or10Day(new DateTime(2024, 3, 31)));
+            // 2月の末日も月末締め
+            Assert.Equal(30, ICCommons.Last5or10Day(new DateTime(2024, 2, 29)));
+            Assert.Equal(30, ICCommons.Last5or10Day(new DateTime(2023, 2, 28)));
+            Assert.Equal(25, ICCommons.Last5or10Day(new DateTime(2024, 2, 28)));
         }
 
         [Fact]
