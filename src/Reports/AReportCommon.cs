@@ -131,6 +131,25 @@ namespace Smart.Reports
             }
         }
 
+        /// <summary>
+        /// 集計欄（見出しと、明細の同じ列の位置・幅・書式の合計）を置く
+        /// </summary>
+        /// <param name="rep">帳票</param>
+        /// <param name="s">置くセクション（グループフッター、レポートフッター）</param>
+        /// <param name="caption">見出し（小計、合計など）</param>
+        /// <param name="type">集計の種類</param>
+        /// <param name="dataFields">集計するフィールド名</param>
+        public static void AddTotals(SectionReport rep, Section s, string caption, SummaryType type, params string[] dataFields)
+        {
+            AddLabel(s, caption, 0, 0, 1);
+            TextBox[] details = GetSection<Detail>(rep).Controls.OfType<TextBox>().ToArray();
+            foreach (string field in dataFields)
+            {
+                TextBox d = details.First(t => t.DataField == field);
+                AddField(rep, s, field, d.Left, 0, d.Width, d.OutputFormat).SummaryType = type;
+            }
+        }
+
         #endregion
     }
 }

@@ -1,4 +1,3 @@
-using System.Linq;
 using GrapeCity.ActiveReports;
 using GrapeCity.ActiveReports.SectionReportModel;
 
@@ -33,22 +32,8 @@ namespace Smart.Reports
                 ("材質", "materialname", 0.8f, ""),
                 ("寸法（長X巾X深）", "sunpo_lwh", 1.1f, ""),
                 ("売上日", "saledate", 0.8f, "yyyy/MM/dd"));
-            AddTotals(AReportCommon.GetSection<GroupFooter>(this), "小計", SummaryType.SubTotal);
-            AddTotals(AReportCommon.GetSection<ReportFooter>(this), "合計", SummaryType.GrandTotal);
-        }
-
-        /// <summary>
-        /// 受注数と金額の集計欄を、明細の同じ列の位置に置く
-        /// </summary>
-        private void AddTotals(Section s, string caption, SummaryType type)
-        {
-            Detail detail = AReportCommon.GetSection<Detail>(this);
-            TextBox amount = detail.Controls.OfType<TextBox>().First(t => t.DataField == "orderamout");
-            AReportCommon.AddLabel(s, caption, amount.Left - 1, 0, 1);
-            foreach (TextBox d in detail.Controls.OfType<TextBox>().Where(t => t.DataField == "orderamout" || t.DataField == "kingaku"))
-            {
-                AReportCommon.AddField(this, s, d.DataField, d.Left, 0, d.Width, d.OutputFormat).SummaryType = type;
-            }
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<GroupFooter>(this), "小計", SummaryType.SubTotal, "orderamout", "kingaku");
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<ReportFooter>(this), "合計", SummaryType.GrandTotal, "orderamout", "kingaku");
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System.Data;
+using System.Linq;
 using GrapeCity.ActiveReports;
 using GrapeCity.ActiveReports.SectionReportModel;
 
@@ -49,17 +50,8 @@ namespace Smart.Reports
             AReportCommon.AddColumns(this, columns);
 
             // 金額の列ごとに年月の計を置く
-            GroupFooter footer = AReportCommon.GetSection<GroupFooter>(this);
-            AReportCommon.AddLabel(footer, "計", 0.7f, 0, 1);
-            float left = 0;
-            foreach (var c in columns)
-            {
-                if (c.outputFormat.Contains("#"))
-                {
-                    AReportCommon.AddField(this, footer, c.dataField, left, 0, c.width, c.outputFormat).SummaryType = SummaryType.SubTotal;
-                }
-                left += c.width;
-            }
+            string[] amounts = columns.Where(c => c.outputFormat.Contains("#")).Select(c => c.dataField).ToArray();
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<GroupFooter>(this), "計", SummaryType.SubTotal, amounts);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Linq;
 using GrapeCity.ActiveReports;
 using GrapeCity.ActiveReports.SectionReportModel;
 
@@ -47,17 +46,8 @@ namespace Smart.Reports
             AReportCommon.AddColumns(this, columns);
 
             // 金額の列ごとに回収方法の小計と合計を置く
-            GroupFooter footer = AReportCommon.GetSection<GroupFooter>(this);
-            ReportFooter total = AReportCommon.GetSection<ReportFooter>(this);
-            AReportCommon.AddLabel(footer, "小計", 0, 0, 1);
-            AReportCommon.AddLabel(total, "合計", 0, 0, 1);
-            foreach (string field in new[] { "unetprofit", "tax", "total", "price", "zan" })
-            {
-                var column = columns.Single(c => field == c.dataField);
-                float left = columns.TakeWhile(c => field != c.dataField).Sum(c => c.width);
-                AReportCommon.AddField(this, footer, field, left, 0, column.width, "#,##0").SummaryType = SummaryType.SubTotal;
-                AReportCommon.AddField(this, total, field, left, 0, column.width, "#,##0").SummaryType = SummaryType.GrandTotal;
-            }
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<GroupFooter>(this), "小計", SummaryType.SubTotal, "unetprofit", "tax", "total", "price", "zan");
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<ReportFooter>(this), "合計", SummaryType.GrandTotal, "unetprofit", "tax", "total", "price", "zan");
         }
 
         /// <summary>

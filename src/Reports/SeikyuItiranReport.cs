@@ -1,3 +1,4 @@
+using System.Linq;
 using GrapeCity.ActiveReports;
 using GrapeCity.ActiveReports.SectionReportModel;
 
@@ -48,20 +49,9 @@ namespace Smart.Reports
             AReportCommon.AddColumns(this, columns);
 
             // 金額の列ごとに締日の小計と合計を置く
-            GroupFooter footer = AReportCommon.GetSection<GroupFooter>(this);
-            ReportFooter total = AReportCommon.GetSection<ReportFooter>(this);
-            AReportCommon.AddLabel(footer, "小計", 0, 0, 1);
-            AReportCommon.AddLabel(total, "合計", 0, 0, 1);
-            float left = 0;
-            foreach (var c in columns)
-            {
-                if (c.outputFormat.Contains("#"))
-                {
-                    AReportCommon.AddField(this, footer, c.dataField, left, 0, c.width, c.outputFormat).SummaryType = SummaryType.SubTotal;
-                    AReportCommon.AddField(this, total, c.dataField, left, 0, c.width, c.outputFormat).SummaryType = SummaryType.GrandTotal;
-                }
-                left += c.width;
-            }
+            string[] amounts = columns.Where(c => c.outputFormat.Contains("#")).Select(c => c.dataField).ToArray();
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<GroupFooter>(this), "小計", SummaryType.SubTotal, amounts);
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<ReportFooter>(this), "合計", SummaryType.GrandTotal, amounts);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System.Linq;
 using GrapeCity.ActiveReports;
 using GrapeCity.ActiveReports.SectionReportModel;
 
@@ -34,14 +33,9 @@ namespace Smart.Reports
             AReportCommon.AddColumns(this, columns);
 
             // 出金金額の列の位置に小計と合計を置く
-            float left = columns.TakeWhile(c => "price" != c.dataField).Sum(c => c.width);
             AReportCommon.GetSection<GroupHeader>(this).DataField = "groupby_key";
-            GroupFooter footer = AReportCommon.GetSection<GroupFooter>(this);
-            AReportCommon.AddLabel(footer, "小計", left - 1, 0, 1);
-            AReportCommon.AddField(this, footer, "price", left, 0, 0.9f, "#,##0").SummaryType = SummaryType.SubTotal;
-            ReportFooter total = AReportCommon.GetSection<ReportFooter>(this);
-            AReportCommon.AddLabel(total, "合計", left - 1, 0, 1);
-            AReportCommon.AddField(this, total, "price", left, 0, 0.9f, "#,##0").SummaryType = SummaryType.GrandTotal;
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<GroupFooter>(this), "小計", SummaryType.SubTotal, "price");
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<ReportFooter>(this), "合計", SummaryType.GrandTotal, "price");
         }
 
         /// <summary>

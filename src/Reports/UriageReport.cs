@@ -1,4 +1,3 @@
-using System.Linq;
 using GrapeCity.ActiveReports;
 using GrapeCity.ActiveReports.SectionReportModel;
 
@@ -34,22 +33,8 @@ namespace Smart.Reports
                 ("材質", "materialname", 0.7f, ""),
                 ("寸法（長X巾X深）", "sunpo_lwh", 1.1f, ""),
                 ("伝票備考", "denpyoubiko", 0.8f, ""));
-            AddTotals(AReportCommon.GetSection<GroupFooter>(this), "小計", SummaryType.SubTotal);
-            AddTotals(AReportCommon.GetSection<ReportFooter>(this), "合計", SummaryType.GrandTotal);
-        }
-
-        /// <summary>
-        /// 売上数と金額の集計欄を、明細の同じ列の位置に置く
-        /// </summary>
-        private void AddTotals(Section s, string caption, SummaryType type)
-        {
-            Detail detail = AReportCommon.GetSection<Detail>(this);
-            TextBox amount = detail.Controls.OfType<TextBox>().First(t => t.DataField == "saleamout");
-            AReportCommon.AddLabel(s, caption, amount.Left - 1, 0, 1);
-            foreach (TextBox d in detail.Controls.OfType<TextBox>().Where(t => t.DataField == "saleamout" || t.DataField == "saletotal"))
-            {
-                AReportCommon.AddField(this, s, d.DataField, d.Left, 0, d.Width, d.OutputFormat).SummaryType = type;
-            }
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<GroupFooter>(this), "小計", SummaryType.SubTotal, "saleamout", "saletotal");
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<ReportFooter>(this), "合計", SummaryType.GrandTotal, "saleamout", "saletotal");
         }
 
         /// <summary>

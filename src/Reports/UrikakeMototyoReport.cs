@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Linq;
 using GrapeCity.ActiveReports;
 using GrapeCity.ActiveReports.SectionReportModel;
 
@@ -49,13 +48,7 @@ namespace Smart.Reports
             AReportCommon.AddColumns(this, columns);
 
             // 金額の列ごとに請求先の計を置く
-            GroupFooter footer = AReportCommon.GetSection<GroupFooter>(this);
-            AReportCommon.AddLabel(footer, "計", 0, 0, 0.9f);
-            foreach (string field in new[] { "saletotal", "receiptPrice", "fbalance" })
-            {
-                float left = columns.TakeWhile(c => field != c.dataField).Sum(c => c.width);
-                AReportCommon.AddField(this, footer, field, left, 0, 1.0f, "#,##0").SummaryType = SummaryType.SubTotal;
-            }
+            AReportCommon.AddTotals(this, AReportCommon.GetSection<GroupFooter>(this), "計", SummaryType.SubTotal, "saletotal", "receiptPrice", "fbalance");
         }
 
         /// <summary>
