@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -178,14 +178,23 @@ namespace Smart
         #region キー操作
 
         /// <summary>
-        /// 表示中の画面へキー押下を渡す
+        /// Enter でフォーカスを移し、表示中の画面へキー押下を渡す（F5 はフレームの再読み込みをさせない）
         /// </summary>
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
+            ProcessEnterFocusMove(this, sender, e);
+            if (e.Handled)
+            {
+                return;
+            }
             ICPage page = frmMain.Content as ICPage;
             if (null != page)
             {
                 page.OnPreviewKeyDownP(sender, e);
+            }
+            if (Key.F5 == e.Key)
+            {
+                e.Handled = true;
             }
         }
 

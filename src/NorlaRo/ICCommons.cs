@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -646,6 +646,11 @@ namespace Smart.NorlaRo
         /// </summary>
         public static void SetIsReadOnlyRecur(DependencyObject target, bool isReadOnly)
         {
+            // XAML の初期化中（SelectedIndex の設定で SelectionChanged が発生した時点）は対象がまだ無い
+            if (null == target)
+            {
+                return;
+            }
             if (target is TextBox)
             {
                 ((TextBox)target).IsReadOnly = isReadOnly;
