@@ -1,6 +1,5 @@
 // 帳票ライブラリの代替（スタンドイン）：帳票のデータフィールド。
 // 実物はどのレジストリからも入手できないため、呼ばれるメンバーだけを自前で書いている。
-using System.Collections;
 using System.Collections.Generic;
 
 namespace GrapeCity.ActiveReports.Data
@@ -10,14 +9,6 @@ namespace GrapeCity.ActiveReports.Data
     /// </summary>
     public class Field
     {
-        public Field(string name)
-        {
-            Name = name;
-        }
-
-        /// <summary>フィールド名（列名）</summary>
-        public string Name { get; private set; }
-
         /// <summary>現在の行の値</summary>
         public object Value { get; set; }
     }
@@ -25,7 +16,7 @@ namespace GrapeCity.ActiveReports.Data
     /// <summary>
     /// フィールドの集まり。名前で引き、無い名前はnullを返す。
     /// </summary>
-    public class FieldCollection : IEnumerable<Field>
+    public class FieldCollection
     {
         private readonly Dictionary<string, Field> _fields = new Dictionary<string, Field>();
 
@@ -45,7 +36,7 @@ namespace GrapeCity.ActiveReports.Data
             Field f = this[name];
             if (null == f)
             {
-                f = new Field(name);
+                f = new Field();
                 _fields.Add(name, f);
             }
             return f;
@@ -55,16 +46,6 @@ namespace GrapeCity.ActiveReports.Data
         public void Clear()
         {
             _fields.Clear();
-        }
-
-        public IEnumerator<Field> GetEnumerator()
-        {
-            return _fields.Values.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

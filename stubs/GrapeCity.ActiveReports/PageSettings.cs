@@ -7,8 +7,6 @@ namespace GrapeCity.ActiveReports
     {
         public float Top { get; set; }
         public float Bottom { get; set; }
-        public float Left { get; set; }
-        public float Right { get; set; }
     }
 
     /// <summary>用紙の設定</summary>
@@ -16,7 +14,7 @@ namespace GrapeCity.ActiveReports
     {
         public PageSettings()
         {
-            Margins = new Margins { Top = 1, Bottom = 1, Left = 1, Right = 1 };
+            Margins = new Margins { Top = 1, Bottom = 1 };
         }
 
         public Margins Margins { get; private set; }

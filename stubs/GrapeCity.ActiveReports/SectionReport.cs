@@ -25,7 +25,7 @@ namespace GrapeCity.ActiveReports
             PageSettings = new PageSettings();
         }
 
-        /// <summary>データソース（DataTable、DataView、DataSetの先頭の表）</summary>
+        /// <summary>データソース（DataTable）</summary>
         public object DataSource { get; set; }
 
         /// <summary>印刷の順に並べたセクション</summary>
@@ -53,7 +53,7 @@ namespace GrapeCity.ActiveReports
             _sums.Clear();
             Fields.Clear();
 
-            DataTable table = SourceTable();
+            DataTable table = DataSource as DataTable;
             if (null != table)
             {
                 foreach (DataColumn c in table.Columns)
@@ -65,7 +65,6 @@ namespace GrapeCity.ActiveReports
             List<GroupHeader> headers = Sections.OfType<GroupHeader>().ToList();
             List<GroupFooter> footers = Sections.OfType<GroupFooter>().Reverse().ToList();
 
-            PrintAll<ReportHeader>();
             NewPage();
 
             DataRow previous = null;
@@ -117,31 +116,12 @@ namespace GrapeCity.ActiveReports
             }
 
             PrintAll<ReportFooter>();
-            PrintAll<PageFooter>();
         }
 
         #region データ
 
-        private DataTable SourceTable()
-        {
-            if (DataSource is DataSet)
-            {
-                DataSet ds = (DataSet)DataSource;
-                return 0 < ds.Tables.Count ? ds.Tables[0] : null;
-            }
-            if (DataSource is DataView)
-            {
-                return ((DataView)DataSource).Table;
-            }
-            return DataSource as DataTable;
-        }
-
         private IEnumerable<DataRow> SourceRows(DataTable table)
         {
-            if (DataSource is DataView)
-            {
-                return ((DataView)DataSource).Cast<DataRowView>().Select(v => v.Row);
-            }
             if (null == table)
             {
                 return Enumerable.Empty<DataRow>();
@@ -240,10 +220,6 @@ namespace GrapeCity.ActiveReports
 
             s.OnFormat();
 
-            if (!s.Visible)
-            {
-                return;
-            }
             if (0 == Document.Pages.Count)
             {
                 Document.Pages.Add(new Page());

@@ -37,7 +37,6 @@ namespace GrapeCity.ActiveReports.SectionReportModel
             Visible = true;
         }
 
-        public string Name { get; set; }
         public float Left { get; set; }
         public float Top { get; set; }
         public float Width { get; set; }
@@ -113,13 +112,6 @@ namespace GrapeCity.ActiveReports.SectionReportModel
     /// </summary>
     public class ControlCollection : Collection<ARControl>
     {
-        public void AddRange(ARControl[] controls)
-        {
-            foreach (ARControl c in controls)
-            {
-                Add(c);
-            }
-        }
     }
 
     /// <summary>
@@ -130,12 +122,8 @@ namespace GrapeCity.ActiveReports.SectionReportModel
         protected Section()
         {
             Controls = new ControlCollection();
-            Visible = true;
         }
 
-        public string Name { get; set; }
-        public float Height { get; set; }
-        public bool Visible { get; set; }
         public ControlCollection Controls { get; private set; }
 
         /// <summary>セクションを印刷する直前に発生する</summary>
@@ -149,9 +137,6 @@ namespace GrapeCity.ActiveReports.SectionReportModel
             }
         }
     }
-
-    /// <summary>帳票の先頭に1回</summary>
-    public class ReportHeader : Section { }
 
     /// <summary>各ページの先頭</summary>
     public class PageHeader : Section { }
@@ -168,9 +153,6 @@ namespace GrapeCity.ActiveReports.SectionReportModel
 
     /// <summary>グループの末尾</summary>
     public class GroupFooter : Section { }
-
-    /// <summary>各ページの末尾</summary>
-    public class PageFooter : Section { }
 
     /// <summary>帳票の末尾に1回</summary>
     public class ReportFooter : Section { }
