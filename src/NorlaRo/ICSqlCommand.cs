@@ -223,7 +223,7 @@ namespace Smart.NorlaRo
                     // パラメータをセットする。
                     foreach (string name in _params.Keys)
                     {
-                        command.Parameters.AddWithValue(name, _params[name]);
+                        command.Parameters.AddWithValue(name, _params[name] ?? DBNull.Value);
                     }
                     // The command is disposed after the reader is returned. The caller owns the
                     // reader and must close it before running another command on the same
@@ -256,7 +256,7 @@ namespace Smart.NorlaRo
                     // パラメータをセットする。
                     foreach (string name in _params.Keys)
                     {
-                        command.Parameters.AddWithValue(name, _params[name]);
+                        command.Parameters.AddWithValue(name, _params[name] ?? DBNull.Value);
                     }
                     return command.ExecuteReader();
                 }
@@ -287,7 +287,7 @@ namespace Smart.NorlaRo
                     // パラメータをセットする。
                     foreach (string name in _params.Keys)
                     {
-                        command.Parameters.AddWithValue(name, _params[name]);
+                        command.Parameters.AddWithValue(name, _params[name] ?? DBNull.Value);
                     }
                     return command.ExecuteScalar();
                 }
@@ -317,7 +317,7 @@ namespace Smart.NorlaRo
                     // パラメータをセットする。
                     foreach (string name in _params.Keys)
                     {
-                        command.Parameters.AddWithValue(name, _params[name]);
+                        command.Parameters.AddWithValue(name, _params[name] ?? DBNull.Value);
                     }
                     return command.ExecuteScalar();
                 }
