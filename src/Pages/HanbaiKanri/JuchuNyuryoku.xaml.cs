@@ -1864,9 +1864,9 @@ WHERE o.ddate IS NULL AND o.orderNo = @orderNo ; ";
             //②configの中身を取得
             System.IO.StreamReader fs = new System.IO.StreamReader(me,
                                                System.Text.Encoding.GetEncoding("Shift_JIS"));
-            // The file is read as Shift_JIS, and its whole content, including any trailing
-            // newline, becomes the folder path.
-            var strTxt = fs.ReadToEnd();
+            // The file is read as Shift_JIS, and its content, without trailing line breaks,
+            // becomes the folder path.
+            var strTxt = fs.ReadToEnd().TrimEnd('\r', '\n');
             fs.Close();
 
             //③中身からPath情報を取得
