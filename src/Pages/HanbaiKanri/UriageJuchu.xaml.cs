@@ -617,10 +617,10 @@ namespace Smart.Pages.HanbaiKanri
         /// <param name="e"></param>
         private void CheckBox_Click_1(object sender, RoutedEventArgs e)
         {
-            // The row is taken from the grid's selected item rather than from the clicked
-            // checkbox, so clicking a box on a row that is not the selected one can act on another
-            // order.
-            DataRow row = ICCommons.GetSelectedDataRow(this.selectgrid);
+            // The row is taken from the clicked checkbox's own data item, so the box acts on the
+            // order shown on its row.
+            DataRowView drv = ((CheckBox)sender).DataContext as DataRowView;
+            DataRow row = drv == null ? null : drv.Row;
             if (row == null)
             {
                 //Dtatableが空だった場合は処理を抜ける
@@ -648,7 +648,8 @@ namespace Smart.Pages.HanbaiKanri
                 }
                 // Order numbers are kept as strings because selected_search parses each one back
                 // to a long; a value that is not an integer makes it throw.
-                sel.Add(ICCommons.ObjectToString(row["orderno"]));
+                if (!sel.Contains(ICCommons.ObjectToString(row["orderno"])))
+                    sel.Add(ICCommons.ObjectToString(row["orderno"]));
             }
 
             // This check runs after the tick branch, so a tick refused by the limit above returns
