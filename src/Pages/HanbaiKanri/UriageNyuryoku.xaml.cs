@@ -177,8 +177,8 @@ ORDER BY detailsNO;
             // registration can take the same number, which then surfaces as the primary-key
             // violation handled below.
             var dno = Dno_search();
-            // The number is shown on screen before the insert. When the registration fails, the
-            // box keeps it.
+            // The number is shown on screen before the insert. When the registration is refused as
+            // a duplicate, Sinki clears the box again.
             tbDenpyoNo.ICSetValue(dno);
             if (!IsDuplicateKey(dno))
             {
@@ -878,8 +878,8 @@ ORDER BY detailsNO;
                 {
                     SqlDataReader rdo = sqlCmd.ExecuteReader(myCn);
 
-                    rdo.Read();
-                    decimal.TryParse(rdo[0].ToString(), out de_tax);
+                    if (rdo.Read())
+                        decimal.TryParse(rdo[0].ToString(), out de_tax);
                 }
                 finally
                 {
@@ -2472,6 +2472,7 @@ WHERE
                 // Ins_data already shows this message on a duplicate key, so a duplicate is
                 // reported twice.
                 ICCommons.ShowDupeNoMessageBox();
+                tbDenpyoNo.ICSetValue(string.Empty);
             }
 
         }
@@ -3378,7 +3379,7 @@ WHERE
         private bool IsSinkiMode()
         {
             // The mode is derived only from the slip-number box. Ins_data fills that box before
-            // inserting, so after a failed insert the screen counts as change mode.
+            // inserting, and Sinki clears it again when the insert is refused.
             return string.IsNullOrEmpty(tbDenpyoNo.Text);
         }
 
