@@ -244,7 +244,8 @@ namespace Smart.Pages.HanbaiKanri
        {
            // The checkbox binding is OneWay, so the tick is written back to the row here by hand.
            // Otherwise the row's "selected" value would not follow the click.
-           DataRow dr = ICCommons.GetSelectedDataRow(this.selectgrid);
+           DataRowView drv = ((CheckBox)sender).DataContext as DataRowView;
+           DataRow dr = drv == null ? null : drv.Row;
            if (dr == null)
                return;
            (dr as DataRow)["selected"] = ((System.Windows.Controls.CheckBox)sender).IsChecked.Value;
@@ -260,7 +261,10 @@ namespace Smart.Pages.HanbaiKanri
                }
                // The key text must match the string removed below, and the server-side CONVERT key
                // wrapped in quotes. For example, '120_3'.
-               sel.Add(ICCommons.ObjectToString("'" + dr["saleno"].ToString() + "_" + dr["detailsno"].ToString() + "'"));
+               if (!sel.Contains(ICCommons.ObjectToString("'" + dr["saleno"].ToString() + "_" + dr["detailsno"].ToString() + "'")))
+               {
+                   sel.Add(ICCommons.ObjectToString("'" + dr["saleno"].ToString() + "_" + dr["detailsno"].ToString() + "'"));
+               }
            }
 
            // This is checked again rather than using else, so a tick that was just added is not
