@@ -65,8 +65,8 @@ namespace Smart.Pages
 
         protected void StoreKeyStateFkeyDupeDown(Key key)
         {
-            // Only F1 being held arms the tracking; the key argument is not consulted.
-            _fKeyState = Keyboard.IsKeyDown(Key.F1) ? FKeyState.KeyDown : FKeyState.None;
+            // Only the given key being held arms the tracking.
+            _fKeyState = Keyboard.IsKeyDown(key) ? FKeyState.KeyDown : FKeyState.None;
         }
 
         protected void StoreKeyStateFkeyDupeUp()
