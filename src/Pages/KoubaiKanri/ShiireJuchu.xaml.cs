@@ -435,7 +435,8 @@ namespace Smart.Pages.KoubaiKanri
         private void CheckBox_Click_1(object sender, RoutedEventArgs e)
         {
             DataRow selectedRow;
-            selectedRow = ICCommons.GetSelectedDataRow(selectgrid);
+            DataRowView drv = ((CheckBox)sender).DataContext as DataRowView;
+            selectedRow = drv == null ? null : drv.Row;
             if (selectedRow == null)
             {
                 return;
@@ -444,7 +445,7 @@ namespace Smart.Pages.KoubaiKanri
             // The row's selected flag is written before the limit check. When the limit rejects
             // the tick, the checkbox is reset but the row still holds true.
             selectedRow["selected"] = cb.IsChecked.Value;
-            if (cb.IsChecked == true)
+            if (cb.IsChecked == true && !sel.Contains(ICCommons.ObjectToString(selectedRow["orderno"])))
             {
                 // The limit is linCount. If the caller never sets it, it stays 0 and every tick is
                 // undone at once, because 0 <= sel.Count always holds.
