@@ -632,7 +632,7 @@ namespace Smart.Pages.Master
             sqlCmd.AppendQuery(" , valN = @valN ");
             sqlCmd.AppendQuery(" , valO = @valO ");
             sqlCmd.AppendQuery(" , udate = GETDATE() ");
-            sqlCmd.AppendQuery(" WHERE calcCD = @calcCD ; ");
+            sqlCmd.AppendQuery(" WHERE calcCD = @calcCD AND ddate IS NULL ; ");
 
             sqlCmd.AddParameter("@calcCD", this.keisanCD.Text);
             sqlCmd.AddParameter("@patternCD", this.divYoshiki.Text);
@@ -663,8 +663,8 @@ namespace Smart.Pages.Master
 						{
 							// 登録
 							int cnt = sqlCmd.ExecuteNonQuery(tr);
-							// Zero affected rows means the calcCD no longer matches any row, so
-							// the change is rolled back and reported instead of committed.
+							// Zero affected rows means the calcCD no longer matches any undeleted
+							// row, so the change is rolled back and reported instead of committed.
 							if (cnt <= 0)
 							{
 								// 更新件数0の場合、排他エラー
