@@ -56,7 +56,7 @@ namespace Smart.Pages.Master
                 }
             }
             // With no row for this login, a detached new row is returned so every field reads as
-            // DBNull and the screen shows empty boxes. The UPDATE then matches no rows.
+            // DBNull and the screen shows empty boxes. Registering then inserts the row.
             if (0 >= selectedDt.Rows.Count)
             {
                 var newRow = selectedDt.NewRow();
@@ -76,11 +76,14 @@ namespace Smart.Pages.Master
             // ログインID
             var user = ICAppConfigs.LoginID;
 
+            sql.Append(" IF EXISTS (SELECT 1 FROM m_control WHERE loginID = @loginID)");
             sql.Append(" UPDATE m_control SET ");
             sql.Append(" companyName = @companyName, post = @post, adr1 = @adr1, adr2 = @adr2, tel = @tel, FAX = @FAX");
             sql.Append(" , staxrate = @staxrate, tekiyo1 = @tekiyo1, tekiyo2 = @tekiyo2, udate = GETDATE()");
             sql.Append(" , furikomi1 = @furikomi1, furikomi2 = @furikomi2");
-            sql.Append(" WHERE loginID = @loginID ; ");
+            sql.Append(" WHERE loginID = @loginID");
+            sql.Append(" ELSE INSERT INTO m_control (loginID, companyName, post, adr1, adr2, tel, FAX, staxrate, tekiyo1, tekiyo2, udate, furikomi1, furikomi2)");
+            sql.Append(" VALUES (@loginID, @companyName, @post, @adr1, @adr2, @tel, @FAX, @staxrate, @tekiyo1, @tekiyo2, GETDATE(), @furikomi1, @furikomi2) ; ");
             command.AppendQuery(sql.ToString());
 
             // ---関数内の共通変数の宣言---
