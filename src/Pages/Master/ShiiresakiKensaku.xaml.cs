@@ -290,11 +290,10 @@ WHERE
                     // count stays the same as the query's select list.
                     row["supplierCD"] = string.Empty;
                     row["adr_all"] = string.Empty;
-                    // Remove(10) keeps the first 10 characters of the date string; it throws if
-                    // the converted value is shorter than 10, for example when the column is null
-                    // and becomes an empty string.
-                    row["cdate"] = ICCommons.ObjectToString(row["cdate"]).Remove(10);
-                    row["udate"] = ICCommons.ObjectToString(row["udate"]).Remove(10);
+                    // Remove(10) keeps the first 10 characters of the date string; a null column
+                    // stays an empty string.
+                    row["cdate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(row["cdate"])) ? "" : ICCommons.ObjectToString(row["cdate"]).Remove(10);
+                    row["udate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(row["udate"])) ? "" : ICCommons.ObjectToString(row["udate"]).Remove(10);
                 }
 
                 // These headers map by position to the query's columns from supplierNO through
