@@ -412,10 +412,9 @@ WHERE
                     dr["adr_all"] = string.Empty;
 
                     // This cuts the created and updated timestamps to their first 10 characters
-                    // for the CSV. The text must be at least 10 characters long, because Remove
-                    // throws on anything shorter, including an empty string from a null value.
-                    dr["cdate"] = ICCommons.ObjectToString(dr["cdate"]).Remove(10);
-                    dr["udate"] = ICCommons.ObjectToString(dr["udate"]).Remove(10);
+                    // for the CSV. A null value stays an empty string.
+                    dr["cdate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(dr["cdate"])) ? "" : ICCommons.ObjectToString(dr["cdate"]).Remove(10);
+                    dr["udate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(dr["udate"])) ? "" : ICCommons.ObjectToString(dr["udate"]).Remove(10);
                 }
 
                 //ファイル出力用のタイトルリテラルの取得
