@@ -48,17 +48,17 @@ namespace Smart.Pages.SaikenKanri
 
 
             // @sime4 is the day used when a date falls after every cut-off and rolls into the next
-            // month. It takes the first entry that is not "0", starting from the smallest cut-off
-            // day.
+            // month. It takes the first entry that is not "0" or "00", starting from the smallest
+            // cut-off day.
             string s_sime4 = s_ks[0].ToString();
-            if (s_sime4 == "0") { s_sime4 = s_ks[1].ToString(); };
-            if (s_sime4 == "0") { s_sime4 = s_ks[2].ToString(); };
+            if (s_sime4 == "0" || s_sime4 == "00") { s_sime4 = s_ks[1].ToString(); };
+            if (s_sime4 == "0" || s_sime4 == "00") { s_sime4 = s_ks[2].ToString(); };
 
             // @kai4 is picked the same way from the collection days, so the rolled-over period
             // uses the collection day matching @sime4.
             string s_kai4 = s_kk[0].ToString();
-            if (s_kai4 == "0") { s_kai4 = s_kk[1].ToString(); };
-            if (s_kai4 == "0") { s_kai4 = s_kk[2].ToString(); };
+            if (s_kai4 == "0" || s_kai4 == "00") { s_kai4 = s_kk[1].ToString(); };
+            if (s_kai4 == "0" || s_kai4 == "00") { s_kai4 = s_kk[2].ToString(); };
 
 
             // ■回収済のみ/すべて
@@ -138,7 +138,7 @@ namespace Smart.Pages.SaikenKanri
             {
 
                 // 回収締日検索結合
-                sql.Append(" UNION( SELECT null as bango,sime as seikyu,max(kaisyu)  as kaisyu,ISNULL(sum(sale),0) as uriage,'0' as tax,ISNULL(sum(sale),0) as total,ISNULL(sum(nyukin),0) as nyukin,ISNULL(sum(sale),0) - ISNULL(sum(nyukin),0) as zandaka,null as sumi , null as serial, max(claimCD) as claimCD, max(kaisyu) as collectdate, sime as pdate ,max(rdate) as rdate ");
+                sql.Append(" UNION( SELECT null as bango,sime as seikyu,max(kaisyu)  as kaisyu,REPLACE(CONVERT(varchar,CONVERT(money,ISNULL(sum(sale),0)),1),'.00','') as uriage,'0' as tax,REPLACE(CONVERT(varchar,CONVERT(money,ISNULL(sum(sale),0)),1),'.00','') as total,ISNULL(sum(nyukin),0) as nyukin,REPLACE(CONVERT(varchar,CONVERT(money,ISNULL(sum(sale),0) - ISNULL(sum(nyukin),0)),1),'.00','') as zandaka,null as sumi , null as serial, max(claimCD) as claimCD, max(kaisyu) as collectdate, sime as pdate ,max(rdate) as rdate ");
 
                 sql.Append(" FROM  ( ");
 
@@ -820,6 +820,7 @@ namespace Smart.Pages.SaikenKanri
                 DateTime.TryParse("1900/01/01", out g_dt_my2);                                       //エラー回避
                 DateTime.TryParse("1900/01/01", out g_dt_my3);                                       //エラー回避
                 int.TryParse(s_sime1, out i_score2);
+                if (i_score2 == 0) { i_score2 = 1; }                                                 //エラー回避
                 g_dt_my = CalDateTime(g_dt_my, i_score2);
                 i_score3 = 1;                                                                        //エラー回避
                 i_score4 = 1;                                                                        //エラー回避
