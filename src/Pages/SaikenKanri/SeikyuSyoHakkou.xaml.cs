@@ -394,7 +394,8 @@ namespace Smart.Pages.SaikenKanri
 
             // The closing day is fixed at "99" here, whatever is entered in the closing day field.
             // Unlike the normal print, this path skips Validate and the _btnFlg guard.
-            dtblKari = Src_seikyu(dt, "99", ICCommonQuery.GetClientCD(tbSeikyusakiNo_f), ICCommonQuery.GetClientCD(tbSeikyusakiNo_t));
+            var dtblSrc = Src_seikyu(dt, "99", ICCommonQuery.GetClientCD(tbSeikyusakiNo_f), ICCommonQuery.GetClientCD(tbSeikyusakiNo_t));
+            dtblKari = dtblSrc.Clone();
 
             // 型変換
             dtblKari.Columns["claimNO"].DataType = Type.GetType("System.String");
@@ -402,6 +403,10 @@ namespace Smart.Pages.SaikenKanri
             dtblKari.Columns["claimclientNo"].DataType = Type.GetType("System.String");
             dtblKari.Columns["hakkoubi"].DataType = Type.GetType("System.String");
             dtblKari.Columns["claimname"].DataType = Type.GetType("System.String");
+            foreach (DataRow row in dtblSrc.Rows)
+            {
+                dtblKari.ImportRow(row);
+            }
             var datarow = dtblKari.NewRow();
             datarow["claimNO"] = string.Empty;
             datarow["claimclientCD"] = string.Empty;
