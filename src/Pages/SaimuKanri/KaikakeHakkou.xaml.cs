@@ -211,7 +211,7 @@ namespace Smart.Pages.SaimuKanri
             sql.Append(" , tb.poffset ");
             // The fee amount is folded into pother, so the report shows the two as one column.
             // ptotal adds pafee and pother separately, so it still sums the same money once.
-            sql.Append(" , tb.pother + tb.pafee as pother");
+            sql.Append(" , ISNULL(tb.pother ,0) + ISNULL(tb.pafee ,0) as pother");
             sql.Append(" , tb.nbalance ");
             sql.Append(" , ms.furidiv ");
             sql.Append(" , dhuri.divname AS huriname ");
