@@ -198,7 +198,7 @@ WHERE
 								",pafee       = @tesuu " +
 								",pother      = @sonota " +
 
-								",bsales      = @siire " +
+								",bsales      = @siire + ISNULL(breturn, 0) + ISNULL(bdiscount, 0) " +
 								",bnetprofit  = @siire " +
 								",tax         = @zei " +
 								",nbalance    = @matuzan " +
