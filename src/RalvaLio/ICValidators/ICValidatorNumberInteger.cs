@@ -37,9 +37,14 @@ namespace Smart.RalvaLio.ICValidators
             }
 
             long lng = 0;
-            // NumberStyles.Number allows commas, signs and a decimal point with only zeros after
-            // it, so "12,345" and "5.0" pass but "5.5" fails.
-            if (!long.TryParse(value, NumberStyles.Number, NumberFormatInfo.CurrentInfo, out lng))
+            // NumberStyles.Number allows signs and a decimal point with only zeros after it, so
+            // "5.0" passes but "5.5" fails. Commas such as "12,345" pass only with AllowComma.
+            NumberStyles styles = AllowComma ? NumberStyles.Number : NumberStyles.Number & ~NumberStyles.AllowThousands;
+            if (!long.TryParse(value, styles, NumberFormatInfo.CurrentInfo, out lng))
+            {
+                return false;
+            }
+            if (!AllowMinus && lng < 0)
             {
                 return false;
             }
