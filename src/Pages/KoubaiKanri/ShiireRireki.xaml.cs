@@ -219,7 +219,8 @@ namespace Smart.Pages.KoubaiKanri
         /// </summary>
         private void CheckBox_Click_1(object sender, RoutedEventArgs e)
         {
-            DataRow dr = ICCommons.GetSelectedDataRow(this.selectgrid);
+            DataRowView drv = ((CheckBox)sender).DataContext as DataRowView;
+            DataRow dr = drv == null ? null : drv.Row;
             if (dr == null)
             {
                 return;
@@ -228,7 +229,7 @@ namespace Smart.Pages.KoubaiKanri
             dr["selected"] = cb.IsChecked.Value;
             string key = dr["buyno"].ToString() + "_" + dr["detailsno"].ToString();
 
-            if (cb.IsChecked == true)
+            if (cb.IsChecked == true && !sel.Contains(key))
             {
                 // 上限に達していれば選ばせない
                 if (linCount <= this.sel.Count)
