@@ -740,8 +740,8 @@ AND   I.ItemCD = @itemcd
 
         #region 税率検索
         /// <summary>
-        /// Reads the tax rate for the logged-in user into de_tax. A value that does not parse
-        /// leaves de_tax at 0.
+        /// Reads the tax rate for the logged-in user into de_tax. A missing row or a value that
+        /// does not parse leaves de_tax at 0.
         /// </summary>
         public void Tax_serch()
         {
@@ -761,8 +761,8 @@ AND   I.ItemCD = @itemcd
                 try
                 {
                     SqlDataReader reader = cmd.ExecuteReader(cn);
-                    reader.Read();
-                    decimal.TryParse(reader[0].ToString(), out de_tax);
+                    if (reader.Read())
+                        decimal.TryParse(reader[0].ToString(), out de_tax);
                 }
                 finally
                 {
