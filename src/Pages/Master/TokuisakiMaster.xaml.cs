@@ -180,7 +180,7 @@ namespace Smart.Pages.Master
             cmd.AppendQuery(" , taxcalcdiv        = @taxcalcdiv ");
             cmd.AppendQuery(" , taxcalcrounddiv   = @taxcalcrounddiv ");
             cmd.AppendQuery(" , udate = GETDATE() ");
-            cmd.AppendQuery(" WHERE clientCD = @clientCD ; ");
+            cmd.AppendQuery(" WHERE clientCD = @clientCD AND ddate IS NULL ; ");
             cmd.AddParameter("@clientCD", tokuiCd.Text);
             cmd.AddParameter("@clientNO", tokuiNo.Text);
             cmd.AddParameter("@clientname", tokuiName.Text);
@@ -219,7 +219,7 @@ namespace Smart.Pages.Master
                         {
                             Int32 cnt = cmd.ExecuteNonQuery(tran);
                             // Zero rows means the key in the hidden field no longer matches any
-                            // row, so the error is shown and nothing is committed.
+                            // undeleted row, so the error is shown and nothing is committed.
                             if (0 >= cnt)
                             {
                                 tran.Rollback();
