@@ -191,7 +191,7 @@ namespace Smart.Pages.Master
             sql.AppendQuery(" , taxcalcrounddiv   = @taxcalcrounddiv ");
             sql.AppendQuery(" , bukacd            = @bukacd ");
             sql.AppendQuery(" , udate             = GETDATE() ");
-            sql.AppendQuery(" WHERE supplierCD = @supplierCD ; ");
+            sql.AppendQuery(" WHERE supplierCD = @supplierCD AND ddate IS NULL ; ");
 
             sql.AddParameter("@supplierCD", shiireCd.Text);
             sql.AddParameter("@supplierNO", shiireNo.Text);
@@ -219,9 +219,9 @@ namespace Smart.Pages.Master
                         try
                         {
                             var ret = sql.ExecuteNonQuery(tran);
-                            // Zero rows means the supplierCD on screen no longer matches a row, so
-                            // nothing is committed and the update error message is shown here; the
-                            // caller only returns.
+                            // Zero rows means the supplierCD on screen no longer matches an
+                            // undeleted row, so nothing is committed and the update error message
+                            // is shown here; the caller only returns.
                             if (0 >= ret)
                             {
                                 tran.Rollback();
