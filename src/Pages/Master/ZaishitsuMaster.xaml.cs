@@ -177,9 +177,9 @@ namespace Smart.Pages.Master
             cmd.AppendQuery(" , materialname     = @materialname ");
             cmd.AppendQuery(" , materialdiv      = @materialdiv ");
             cmd.AppendQuery(" , udate            = GETDATE() ");
-            // The update matches on the code alone and does not filter out rows marked deleted, so
-            // it relies on the screen only holding codes loaded through SelectDB.
-            cmd.AppendQuery(" WHERE materialCD = @materialCD;");
+            // Rows marked deleted are left out, so a record deleted since it was loaded is not
+            // updated.
+            cmd.AppendQuery(" WHERE materialCD = @materialCD AND ddate IS NULL;");
 
             //パラメタ
             cmd.AddParameter("@materialCD", this.tbZaishitsuCD.Text);
