@@ -90,13 +90,12 @@ namespace Smart.Pages.SaikenKanri
             summarySql.Append(" , bm.napromissor ");
             summarySql.Append(" , bm.ndiscount ");
             summarySql.Append(" , bm.noffset ");
-            summarySql.Append(" , bm.nafee + bm.nother as nafee");
+            summarySql.Append(" , ISNULL(bm.nafee ,0) + ISNULL(bm.nother ,0) as nafee");
             summarySql.Append(" , bm.nbalance ");
             // Pads the cutoff day to two digits, so 5 becomes "05" and 25 stays "25".
             summarySql.Append(" , RIGHT('00' + CONVERT(VARCHAR,mc.cutoffdate1),2 ) as cutoffdate");
             // Each part is wrapped in ISNULL, so a missing amount counts as 0 and ntotal is never
-            // NULL. The nafee column above adds without ISNULL, so it becomes NULL if either fee
-            // part is NULL.
+            // NULL, as in the nafee column above.
             summarySql.Append(" , ISNULL(bm.cash ,0) + ISNULL(bm.nacheck ,0) + ISNULL(bm.nTransfer ,0) + ISNULL(bm.napromissor ,0) + ISNULL(bm.noffset ,0) + ISNULL(bm.ndiscount ,0) + ISNULL(bm.nafee ,0) + ISNULL(bm.nother ,0) AS ntotal ");
             summarySql.Append(" , bm.nsales ");
             summarySql.Append(" , bm.ureturn ");
