@@ -342,9 +342,9 @@ WHERE
                 // them.
                 dr["clientCD"] = string.Empty;
                 dr["adr_all"] = string.Empty;
-                // Only the first ten characters of each timestamp are kept.
-                dr["cdate"] = ICCommons.ObjectToString(dr["cdate"]).Remove(10);
-                dr["udate"] = ICCommons.ObjectToString(dr["udate"]).Remove(10);
+                // Only the first ten characters of each timestamp are kept; a null one stays empty.
+                dr["cdate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(dr["cdate"])) ? "" : ICCommons.ObjectToString(dr["cdate"]).Remove(10);
+                dr["udate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(dr["udate"])) ? "" : ICCommons.ObjectToString(dr["udate"]).Remove(10);
             }
             // The headers follow the column order of the SELECT.
             string[] _header = { "\"番号\"", "\"得意先\"", "\"略称\"", "\"カナ名\"", "\"郵便番号\"", "\"住所上段\"", "\"住所下段\"", "\"電話番号\"", "\"FAX番号\"", "\"備考\"", "\"番号\"", "\"請求先\"",
