@@ -310,10 +310,10 @@ WHERE
                     dr["materialCD"] = string.Empty;
 
                     // 作成日
-                    dr["cdate"] = ICCommons.ObjectToString(dr["cdate"]).Remove(10);
+                    dr["cdate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(dr["cdate"])) ? "" : ICCommons.ObjectToString(dr["cdate"]).Remove(10);
 
                     // 更新日
-                    dr["udate"] = ICCommons.ObjectToString(dr["udate"]).Remove(10);
+                    dr["udate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(dr["udate"])) ? "" : ICCommons.ObjectToString(dr["udate"]).Remove(10);
                 }
 
                 // The file name gets a timestamp down to the second, so exports made a second or
