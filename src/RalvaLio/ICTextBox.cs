@@ -286,7 +286,7 @@ namespace Smart.RalvaLio
             }
             // Empty or unparsable text gives 0; use NullOrDecimalValue to tell these apart from a
             // real zero.
-            return (decimal)0;
+            return 0;
         }
         public object NullOrIntValue()
         {

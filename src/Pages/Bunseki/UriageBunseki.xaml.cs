@@ -197,7 +197,7 @@ namespace Smart.Pages.Bunseki
                 // Steps one day forward and then one month back before taking the year and month,
                 // so an edate on the last day of a month maps to that same month. Example: an
                 // edate of 2023-04-30 becomes 2023-05-01 and then 2023-04-01, which is month 4.
-                _month = (int)(d.AddDays(1).AddMonths(-1).Year * 12) + d.AddDays(1).AddMonths(-1).Month;
+                _month = (d.AddDays(1).AddMonths(-1).Year * 12) + d.AddDays(1).AddMonths(-1).Month;
 
                 // Only the first 24 column slots (z01..z12 and then t01..t12) are filled from
                 // data. Any row whose month falls outside that window is dropped instead of being
@@ -331,8 +331,8 @@ namespace Smart.Pages.Bunseki
         public override object Initialize(object obj = null)
         {
             // 処理日を表示する
-            ICValidateDateText.SetValue(this.tbNengetsuFrom, (DateTime?)ICContext.ShoriBi);
-            ICValidateDateText.SetValue(this.tbNengetsuTo, (DateTime?)ICContext.ShoriBi);
+            ICValidateDateText.SetValue(this.tbNengetsuFrom, ICContext.ShoriBi);
+            ICValidateDateText.SetValue(this.tbNengetsuTo, ICContext.ShoriBi);
 
             this.tbNengetsuFrom.Focus();
 

@@ -682,7 +682,7 @@ WHERE o.ddate IS NULL AND o.orderNo = @orderNo ; ";
             cmd.AddParameter("@sheetamount", this.tbSheetamount.NullOrIntValue());
             cmd.AddParameter("@price", this.tbPrice.NullOrDecimalValue());
             cmd.AddParameter("@sheetm2", this.tbSheetm2.NullOrDecimalValue());
-            cmd.AddParameter("@sdate", (object)ICContext.ShoriBi);
+            cmd.AddParameter("@sdate", ICContext.ShoriBi);
             cmd.AddParameter("@biko", this.tbBiko.Text);
             cmd.AddParameter("@uritekiyou", this.tbUritekiyou.Text);
             cmd.AddParameter("@orderdate", this.tbOrderdate.Text);
@@ -866,7 +866,7 @@ WHERE o.ddate IS NULL AND o.orderNo = @orderNo ; ";
             cmd.AppendQuery(query.ToString());
             cmd.AddParameter("@itemCD", itemCD);
             cmd.AddParameter("@itemname", this.tbItemname.Text);
-            cmd.AddParameter("@saleprice", (object)this.tbPrice.DecimalValue());
+            cmd.AddParameter("@saleprice", this.tbPrice.DecimalValue());
             cmd.AddParameter("@materialCD", this.tbMaterialNO.Text);
             cmd.AddParameter("@patternCD", this.tbPatternCD.Text);
             cmd.AddParameter("@IOdiv", ICContext.SunpoDiv(this.rbNaisunpo, this.rbGaisunpo));
@@ -1798,7 +1798,7 @@ WHERE o.ddate IS NULL AND o.orderNo = @orderNo ; ";
                     {
                         string packPath = "";
                         //ファイル名
-                        packPath += row[(PrintNameToItemCd(item)).ToString()];
+                        packPath += row[PrintNameToItemCd(item)];
                         packPath += @"\";
                         //ファイルパス
                         packPath += row[(PrintNameToPath(item))].ToString();

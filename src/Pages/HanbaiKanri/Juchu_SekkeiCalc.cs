@@ -375,7 +375,7 @@ namespace Smart.Pages.HanbaiKanri
             // multiplied by the sheet count.
             decimal sumM2 = (decimal)(sheetHaba * sheetNagare) / 1000000;
 
-            return (decimal)sumM2 * (decimal)sheetAmount;
+            return sumM2 * sheetAmount;
         }
 
         /// <summary>

@@ -248,7 +248,7 @@ namespace Smart.Pages.HanbaiKanri
            DataRow dr = drv == null ? null : drv.Row;
            if (dr == null)
                return;
-           (dr as DataRow)["selected"] = ((System.Windows.Controls.CheckBox)sender).IsChecked.Value;
+           dr["selected"] = ((System.Windows.Controls.CheckBox)sender).IsChecked.Value;
 
            if (((System.Windows.Controls.CheckBox)sender).IsChecked == true)
            {
@@ -261,9 +261,9 @@ namespace Smart.Pages.HanbaiKanri
                }
                // The key text must match the string removed below, and the server-side CONVERT key
                // wrapped in quotes. For example, '120_3'.
-               if (!sel.Contains(ICCommons.ObjectToString("'" + dr["saleno"].ToString() + "_" + dr["detailsno"].ToString() + "'")))
+               if (!sel.Contains("'" + dr["saleno"].ToString() + "_" + dr["detailsno"].ToString() + "'"))
                {
-                   sel.Add(ICCommons.ObjectToString("'" + dr["saleno"].ToString() + "_" + dr["detailsno"].ToString() + "'"));
+                   sel.Add("'" + dr["saleno"].ToString() + "_" + dr["detailsno"].ToString() + "'");
                }
            }
 
@@ -271,7 +271,7 @@ namespace Smart.Pages.HanbaiKanri
            // removed in the same call.
            if (((System.Windows.Controls.CheckBox)sender).IsChecked == false)
            {
-               sel.Remove(ICCommons.ObjectToString("'" + dr["saleno"].ToString() + "_" + dr["detailsno"].ToString() + "'"));
+               sel.Remove("'" + dr["saleno"].ToString() + "_" + dr["detailsno"].ToString() + "'");
            }
            // The pick list is always re-queried from the database, so it shows current values
            // rather than copies of the grid rows.
@@ -573,7 +573,7 @@ namespace Smart.Pages.HanbaiKanri
          int cnt = 0;
          foreach (String s in this.sel)
          {
-            tsql.Append(s.ToString());
+            tsql.Append(s);
             // A separator goes only between items: three picks give "'a', 'b', 'c'" with no
             // trailing comma.
             if (sel.Count == ++cnt)

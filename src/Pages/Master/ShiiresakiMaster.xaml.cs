@@ -786,7 +786,7 @@ namespace Smart.Pages.Master
         {
 
             // 入力チェック
-            if (!ICValidatorBase.Validate((Panel)inputArea))
+            if (!ICValidatorBase.Validate(inputArea))
             {
                 return false;
             }

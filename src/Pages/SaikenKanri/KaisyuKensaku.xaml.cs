@@ -50,15 +50,15 @@ namespace Smart.Pages.SaikenKanri
             // @sime4 is the day used when a date falls after every cut-off and rolls into the next
             // month. It takes the first entry that is not "0" or "00", starting from the smallest
             // cut-off day.
-            string s_sime4 = s_ks[0].ToString();
-            if (s_sime4 == "0" || s_sime4 == "00") { s_sime4 = s_ks[1].ToString(); };
-            if (s_sime4 == "0" || s_sime4 == "00") { s_sime4 = s_ks[2].ToString(); };
+            string s_sime4 = s_ks[0];
+            if (s_sime4 == "0" || s_sime4 == "00") { s_sime4 = s_ks[1]; };
+            if (s_sime4 == "0" || s_sime4 == "00") { s_sime4 = s_ks[2]; };
 
             // @kai4 is picked the same way from the collection days, so the rolled-over period
             // uses the collection day matching @sime4.
-            string s_kai4 = s_kk[0].ToString();
-            if (s_kai4 == "0" || s_kai4 == "00") { s_kai4 = s_kk[1].ToString(); };
-            if (s_kai4 == "0" || s_kai4 == "00") { s_kai4 = s_kk[2].ToString(); };
+            string s_kai4 = s_kk[0];
+            if (s_kai4 == "0" || s_kai4 == "00") { s_kai4 = s_kk[1]; };
+            if (s_kai4 == "0" || s_kai4 == "00") { s_kai4 = s_kk[2]; };
 
 
             // ■回収済のみ/すべて

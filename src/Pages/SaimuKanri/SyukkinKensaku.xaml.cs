@@ -479,7 +479,7 @@ WHERE p.ddate IS NULL
         private void SaveRowAndClose()
         {
             // When no row is selected, the dialog stays open and _selected is left unchanged.
-            DataRow row = ICCommons.GetSelectedDataRow((ICDataGrid)this.selectgrid);
+            DataRow row = ICCommons.GetSelectedDataRow(this.selectgrid);
             if (row == null)
             {
                 return;
