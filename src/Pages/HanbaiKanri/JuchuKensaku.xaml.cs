@@ -129,7 +129,7 @@ WHERE torder.ddate IS NULL
 
             // Index 2 is the sheet entry; its length and width ranges go to the sheet columns, and
             // depth is ignored because those boxes are made read-only for this choice.
-            if (cbbSunpoKubun.SelectedIndex == 2)
+            if (cbbSunpoKubun.SelectedIndex == (int)EnumSunpoKubun.Hachu)
             {
                 // シート寸法（長, 巾）
                 cmd.AddIsNotNullOrEmpty(" AND torder.sheetwidth >= {0} ", "@sunpoNagasaFrom", tbNaga_f.Text);
@@ -149,16 +149,16 @@ WHERE torder.ddate IS NULL
 
                 // 内寸（IOdiv "0"）外寸（IOdiv "1"）指定されているときに限り検索対象とする
                 // 外寸入力かつ内寸未入力、またはその反対にならない
-                if (cbbSunpoKubun.SelectedIndex == 0 && !IsNullOrEmptyAllSunpo())
+                if (cbbSunpoKubun.SelectedIndex == (int)EnumSunpoKubun.Uchiwa && !IsNullOrEmptyAllSunpo())
                 {
                     // IOdiv is filtered only when at least one dimension box has input, so an
                     // empty dimension search does not hide orders of the other outer or inner
                     // kind.
-                    cmd.AddIsNotNullOrEmpty(" AND torder.IOdiv = {0}", "@IOdiv", 0);
+                    cmd.AddIsNotNullOrEmpty(" AND torder.IOdiv = {0}", "@IOdiv", (int)EnumSunpoKubun.Uchiwa);
                 }
-                else if (cbbSunpoKubun.SelectedIndex == 1 && !IsNullOrEmptyAllSunpo())
+                else if (cbbSunpoKubun.SelectedIndex == (int)EnumSunpoKubun.Sotowa && !IsNullOrEmptyAllSunpo())
                 {
-                    cmd.AddIsNotNullOrEmpty(" AND torder.IOdiv = {0}", "@IOdiv", 1);
+                    cmd.AddIsNotNullOrEmpty(" AND torder.IOdiv = {0}", "@IOdiv", (int)EnumSunpoKubun.Sotowa);
                 }
             }
 
@@ -632,7 +632,7 @@ WHERE torder.ddate IS NULL
         /// <param name="e"></param>
         private void cbbSunpoKubun_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (cbbSunpoKubun.SelectedIndex == 2)
+            if (cbbSunpoKubun.SelectedIndex == (int)EnumSunpoKubun.Hachu)
             {
                 ICCommons.SetIsReadOnlyRecur(tbFuka_t, true);
                 ICCommons.SetIsReadOnlyRecur(tbFuka_f, true);

@@ -224,8 +224,8 @@ namespace Smart.Pages.HanbaiKanri
                     if (!ICCommons.IsValidNO_Item(con, this.tbItemNO, "商品番号")) { return false; }
                     if (!ICCommons.IsValidNO_Materials(con, this.tbMaterialNO, "材質番号")) { return false; }
 
-                    if (!ICCommons.IsValidDivCD(con, 4, this.tbPatternCD, "型式区分")) { return false; }
-                    if (!ICCommons.IsValidDivCD(con, 5, ICContext.SunpoDiv(this.rbNaisunpo, this.rbGaisunpo)
+                    if (!ICCommons.IsValidDivCD(con, ICContext.DIV_TYPE.PATTERN, this.tbPatternCD, "型式区分")) { return false; }
+                    if (!ICCommons.IsValidDivCD(con, ICContext.DIV_TYPE.IO, ICContext.SunpoDiv(this.rbNaisunpo, this.rbGaisunpo)
                         , new List<ICRadioButton>() { this.rbNaisunpo, this.rbGaisunpo }, "寸法区分"))
                     {
                         return false;
@@ -1357,7 +1357,7 @@ WHERE o.ddate IS NULL AND o.orderNo = @orderNo ; ";
         /// </summary>
         private void tbPatternCD_ICValueChanged(object sender, EventArgs e)
         {
-            ICCommonQuery.SetDivName(4, tbPatternCD, tbPatternCDName);
+            ICCommonQuery.SetDivName(ICContext.DIV_TYPE.PATTERN, tbPatternCD, tbPatternCDName);
         }
 
         #endregion

@@ -118,7 +118,7 @@ namespace Smart.Pages.HanbaiKanri
             cmd.AddIsNotNullOrEmpty(" AND o.orderNO <= {0} ", "@ordernoTo", tbOrderNo_t.Text); // 受注番号 
             // Index 2 filters length and width against the sheet columns and ignores height,
             // matching the height boxes being locked for that choice.
-            if (cbbSunpoKubun.SelectedIndex == 2)
+            if (cbbSunpoKubun.SelectedIndex == (int)EnumSunpoKubun.Hachu)
             {
                 cmd.AddIsNotNullOrEmpty(" AND o.sheetwidth >= {0} ", "@sunpoNagasaFrom", tbNaga_f.Text); // 長さ 
                 cmd.AddIsNotNullOrEmpty(" AND o.sheetwidth <= {0} ", "@sunpoNagasaTo", tbNaga_t.Text);  // 長さ 
@@ -136,13 +136,13 @@ namespace Smart.Pages.HanbaiKanri
 
                 // The IOdiv filter is added only when at least one dimension box holds a value, so
                 // picking index 0 or 1 without dimensions does not narrow the list.
-                if (cbbSunpoKubun.SelectedIndex == 0 && !IsNullOrEmptyAllSunpo())
+                if (cbbSunpoKubun.SelectedIndex == (int)EnumSunpoKubun.Uchiwa && !IsNullOrEmptyAllSunpo())
                 {
-                    cmd.AddIsNotNullOrEmpty(" AND o.IOdiv = {0}", "@IOdiv", 0);
+                    cmd.AddIsNotNullOrEmpty(" AND o.IOdiv = {0}", "@IOdiv", (int)EnumSunpoKubun.Uchiwa);
                 }
-                else if (cbbSunpoKubun.SelectedIndex == 1 && !IsNullOrEmptyAllSunpo())
+                else if (cbbSunpoKubun.SelectedIndex == (int)EnumSunpoKubun.Sotowa && !IsNullOrEmptyAllSunpo())
                 {
-                    cmd.AddIsNotNullOrEmpty(" AND o.IOdiv = {0}", "@IOdiv", 1);
+                    cmd.AddIsNotNullOrEmpty(" AND o.IOdiv = {0}", "@IOdiv", (int)EnumSunpoKubun.Sotowa);
                 }
             }
 
@@ -758,7 +758,7 @@ namespace Smart.Pages.HanbaiKanri
         private void cbbSunpoKubun_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Ｉ特の場合二つ目の巾と高さ入力不可にする
-            if (cbbSunpoKubun.SelectedIndex == 2)
+            if (cbbSunpoKubun.SelectedIndex == (int)EnumSunpoKubun.Hachu)
             {
                 // Under index 2 the height boxes become read-only but keep any typed value, which
                 // list_search then ignores for that choice.

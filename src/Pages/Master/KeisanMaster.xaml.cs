@@ -131,10 +131,10 @@ namespace Smart.Pages.Master
 			{
 				cn.Open();
 				// 区分ＣＤの存在チェックと削除データチェック。型式、寸法、段種
-				if (!ICCommons.IsValidDivCD(cn, 4, this.divYoshiki, "型式")) return false;
+				if (!ICCommons.IsValidDivCD(cn, ICContext.DIV_TYPE.PATTERN, this.divYoshiki, "型式")) return false;
 				// The size division comes from the radio buttons, so both buttons are passed to
 				// receive focus and error state.
-				if (!ICCommons.IsValidDivCD(cn, 5, ICContext.SunpoDiv(this.rbNaisunpo, this.rbGaisunpo), new List<ICRadioButton>() { this.rbNaisunpo, this.rbGaisunpo }, "寸法")) return false;
+				if (!ICCommons.IsValidDivCD(cn, ICContext.DIV_TYPE.IO, ICContext.SunpoDiv(this.rbNaisunpo, this.rbGaisunpo), new List<ICRadioButton>() { this.rbNaisunpo, this.rbGaisunpo }, "寸法")) return false;
 				if (!ICCommons.IsValidDivCD(cn, 6, this.divZaishitsu, "段種")) return false;
 
                 // ●●独自ロジック●●
