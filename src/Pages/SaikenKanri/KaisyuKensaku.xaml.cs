@@ -812,18 +812,18 @@ namespace Smart.Pages.SaikenKanri
 
                 DateTime g_dt_my, g_dt_my2, g_dt_my3;
                 bool fg_sime2, fg_sime3;
-                int i_score2, i_score3, i_score4;
+                int i_simeBi1, i_simeBi2, i_simeBi3;
 
                 DateTime.TryParse(dt_maxp.ToString("yyyy/MM/") + s_sime1, out g_dt_my);
                 // The slot 2 and 3 dates default to 1900/01/01 and their days to 1, so the
                 // comparisons and AddMonths below have values even when a slot is empty.
                 DateTime.TryParse("1900/01/01", out g_dt_my2);                                       //エラー回避
                 DateTime.TryParse("1900/01/01", out g_dt_my3);                                       //エラー回避
-                int.TryParse(s_sime1, out i_score2);
-                if (i_score2 == 0) { i_score2 = 1; }                                                 //エラー回避
-                g_dt_my = CalDateTime(g_dt_my, i_score2);
-                i_score3 = 1;                                                                        //エラー回避
-                i_score4 = 1;                                                                        //エラー回避
+                int.TryParse(s_sime1, out i_simeBi1);
+                if (i_simeBi1 == 0) { i_simeBi1 = 1; }                                               //エラー回避
+                g_dt_my = CalDateTime(g_dt_my, i_simeBi1);
+                i_simeBi2 = 1;                                                                       //エラー回避
+                i_simeBi3 = 1;                                                                       //エラー回避
 
                 if (string.IsNullOrEmpty(s_sime2))
                 {
@@ -834,8 +834,8 @@ namespace Smart.Pages.SaikenKanri
                     // CalDateTime clamps days past the month's end, so a cut-off of 31 in a 30-day
                     // month becomes the 30th.
                     DateTime.TryParse(dt_maxp.Year.ToString() + "/" + dt_maxp.Month.ToString() + "/" + s_sime2, out g_dt_my2);
-                    int.TryParse(s_sime2, out i_score3);
-                    g_dt_my2 = CalDateTime(g_dt_my2, i_score3);
+                    int.TryParse(s_sime2, out i_simeBi2);
+                    g_dt_my2 = CalDateTime(g_dt_my2, i_simeBi2);
                     fg_sime2 = true;
                 }
 
@@ -847,16 +847,16 @@ namespace Smart.Pages.SaikenKanri
                 {
 
                     DateTime.TryParse(dt_maxp.Year.ToString() + "/" + dt_maxp.Month.ToString() + "/" + s_sime3, out g_dt_my3);
-                    int.TryParse(s_sime3, out i_score4);
-                    g_dt_my3 = CalDateTime(g_dt_my3, i_score4);
+                    int.TryParse(s_sime3, out i_simeBi3);
+                    g_dt_my3 = CalDateTime(g_dt_my3, i_simeBi3);
                     fg_sime3 = true;
 
                 }
 
                 //次の締日にセット
-                DateTime n_dt_my = CalDateTime(g_dt_my.AddMonths(1), i_score2);
-                DateTime n_dt_my2 = CalDateTime(g_dt_my2.AddMonths(1), i_score3);
-                DateTime n_dt_my3 = CalDateTime(g_dt_my3.AddMonths(1), i_score4);
+                DateTime n_dt_my = CalDateTime(g_dt_my.AddMonths(1), i_simeBi1);
+                DateTime n_dt_my2 = CalDateTime(g_dt_my2.AddMonths(1), i_simeBi2);
+                DateTime n_dt_my3 = CalDateTime(g_dt_my3.AddMonths(1), i_simeBi3);
 
 
                 // Picks the cut-off that follows the latest bill date. For example, with cut-offs

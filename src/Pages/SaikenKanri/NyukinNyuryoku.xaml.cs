@@ -334,8 +334,8 @@ namespace Smart.Pages.SaikenKanri
                 }
                 #endregion
 
-                // Despite its name, this is true when the line holds both a type and an amount.
-                bool blank = Chk_Rowdata(i);
+                // True when the line holds both a type and an amount.
+                bool hasData = Chk_Rowdata(i);
                 {
                     #region SQLコマンド登録処理
                     ICSqlCommand syukincmdExce = ICSqlClient.CreateBuilder();
@@ -343,7 +343,7 @@ namespace Smart.Pages.SaikenKanri
                     //項目更新
                     if (hit)
                     {
-                        if (blank)
+                        if (hasData)
                         {
                             sb.Append(" UPDATE t_receipt ");
                             sb.Append("SET receiptdate = @rdate");
@@ -380,7 +380,7 @@ namespace Smart.Pages.SaikenKanri
                         }
                     }
                     //項目削除
-                    if (hit && !blank)
+                    if (hit && !hasData)
                     {
                         sb.Append(" UPDATE t_receipt ");
                         sb.Append("SET ddate = GETDATE()");
@@ -399,7 +399,7 @@ namespace Smart.Pages.SaikenKanri
                     //項目再登録
                     if (!hit)
                     {
-                        if (blank)
+                        if (hasData)
                         {
                             sb.Append(" INSERT INTO t_receipt");
                             sb.Append(" ( receiptNO, detailsNO, receiptdate, claimCD, dealdiv, billno, duedate, price, biko, sdate, csdate,claimserial,cdate,    udate,    ddate) VALUES ");
@@ -423,7 +423,7 @@ namespace Smart.Pages.SaikenKanri
                     #endregion
                     // Only the three cases that built a statement are queued, so no empty command
                     // is executed.
-                    if (hit || blank)
+                    if (hit || hasData)
                     {
                         cmdArr.Add(syukincmdExce);
                     }
@@ -1508,8 +1508,7 @@ WHERE
                 this.tb_total_old.Text = this._oldTotalPrice.ToString();
 
                 //月次集計ロック前データの場合
-                bool bundled = this.CheckGetuziShime(this.tbNengappi);
-                if (bundled)
+                if (this.CheckGetuziShime(this.tbNengappi))
                 {
                     MessageBox.Show("月次集計済みのデータです" + "\n" + "変更・削除は出来ません");
                     this.btnSakujo.IsEnabled = false;
@@ -1706,8 +1705,7 @@ WHERE
                 return;
             }
 
-            bool bundled = this.CheckGetuziShime(this.tbNengappi);
-            if (bundled)
+            if (this.CheckGetuziShime(this.tbNengappi))
             {
                 this.tbNengappi.Focus();
                 MessageBox.Show("月次集計済みの入金日です" + "\n" + "登録は出来ません");

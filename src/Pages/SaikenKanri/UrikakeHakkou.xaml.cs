@@ -413,21 +413,21 @@ namespace Smart.Pages.SaikenKanri
             #endregion
 
             // 入力チェック
-            bool catchErr = this.searchArea.Validate(); // 検索範囲に入力規則違反がないか検証する
+            bool isValid = this.searchArea.Validate(); // 検索範囲に入力規則違反がないか検証する
 
             // Checks run in sequence so that only the first failing check reports its message.
-            if (catchErr)
+            if (isValid)
             {
                 // 日付範囲入力チェック
-                catchErr &= CommonValidate.IsValidFromTo(tbNengetsu_f, tbNengetsu_t, "日付の範囲が正しくありません");
+                isValid &= CommonValidate.IsValidFromTo(tbNengetsu_f, tbNengetsu_t, "日付の範囲が正しくありません");
             }
-            if (catchErr)
+            if (isValid)
             {
                 // 請求先範囲入力チェック
-                catchErr &= CommonValidate.IsValidFromTo(tbSeikyusakiNo_f, tbSeikyusakiNo_t, "請求先の範囲が正しくありません");
+                isValid &= CommonValidate.IsValidFromTo(tbSeikyusakiNo_f, tbSeikyusakiNo_t, "請求先の範囲が正しくありません");
             }
             //　エラー状態の場合は、処理停止
-            if (!catchErr) return;
+            if (!isValid) return;
 
             // ボタン連打チェック
             if (this._btnFlg) return;
@@ -508,22 +508,22 @@ namespace Smart.Pages.SaikenKanri
             #endregion
 
             // 入力チェック
-            bool catchErr = this.searchArea.Validate(); // 検索範囲に入力規則違反がないか検証する
+            bool isValid = this.searchArea.Validate(); // 検索範囲に入力規則違反がないか検証する
 
             // Checks run in sequence so that only the first failing check reports its message.
-            if (catchErr)
+            if (isValid)
             {
                 // 日付範囲入力チェック
-                catchErr &= CommonValidate.IsValidFromTo(this.tbNengetsu_f, this.tbNengetsu_t, "日付の範囲が正しくありません");
+                isValid &= CommonValidate.IsValidFromTo(this.tbNengetsu_f, this.tbNengetsu_t, "日付の範囲が正しくありません");
             }
-            if (catchErr)
+            if (isValid)
             {
                 // 請求先範囲入力チェック
-                catchErr &= CommonValidate.IsValidFromTo(this.tbSeikyusakiNo_f, this.tbSeikyusakiNo_t, "請求先の範囲が正しくありません");
+                isValid &= CommonValidate.IsValidFromTo(this.tbSeikyusakiNo_f, this.tbSeikyusakiNo_t, "請求先の範囲が正しくありません");
             }
 
             //　エラー状態の場合は、処理停止
-            if (!catchErr) return;
+            if (!isValid) return;
 
             // ボタン連打チェック
             if (this._btnFlg) return;

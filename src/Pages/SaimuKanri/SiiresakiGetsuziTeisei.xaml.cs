@@ -236,11 +236,11 @@ WHERE
 					{
 						try
 						{
-							int bikou = cmd.ExecuteNonQuery(sqltran);
+							int count = cmd.ExecuteNonQuery(sqltran);
 							// If no row matched the supplier and month, nothing is committed. The
 							// user gets the update error, and the caller stops before the
 							// completion message.
-							if (0 >= bikou)//行数が0が下回ったらエラーメッセージ
+							if (0 >= count)//行数が0が下回ったらエラーメッセージ
 							{
 								sqltran.Rollback();
 								ICCommons.ShowUpdateErrorMessageBox();

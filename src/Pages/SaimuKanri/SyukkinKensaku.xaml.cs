@@ -354,24 +354,24 @@ WHERE p.ddate IS NULL
                 DataTable dt2 = CopyDataTable(dt);
                 // The report-only columns and dealdiv are blanked, so only the grid's fields carry
                 // values in the CSV.
-                foreach (DataRow savu in dt2.Rows)
+                foreach (DataRow dr in dt2.Rows)
                 {
-                    savu["orderby_key1"] = string.Empty;
-                    savu["orderby_key2"] = string.Empty;
-                    savu["groupby_key"] = string.Empty;
-                    savu["kaisyaname"] = string.Empty;
-                    savu["dealdiv"] = string.Empty;
+                    dr["orderby_key1"] = string.Empty;
+                    dr["orderby_key2"] = string.Empty;
+                    dr["groupby_key"] = string.Empty;
+                    dr["kaisyaname"] = string.Empty;
+                    dr["dealdiv"] = string.Empty;
                     // Keeps the first 10 characters of the date text, which drops the time part.
                     // For example, a value with the date part "yyyy/MM/dd" followed by " 0:00:00"
                     // keeps only "yyyy/MM/dd". A null date becomes "".
-                    savu["paydate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(savu["paydate"])) ? "" : ICCommons.ObjectToString(savu["paydate"]).Remove(10);
-                    savu["duedate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(savu["duedate"])) ? "" : ICCommons.ObjectToString(savu["duedate"]).Remove(10);
+                    dr["paydate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(dr["paydate"])) ? "" : ICCommons.ObjectToString(dr["paydate"]).Remove(10);
+                    dr["duedate"] = string.IsNullOrEmpty(ICCommons.ObjectToString(dr["duedate"])) ? "" : ICCommons.ObjectToString(dr["duedate"]).Remove(10);
                 }
                 // The timestamp down to the second keeps each download's file name distinct.
                 string date = DateTime.Now.ToString("yyyyMMddHHmmss");
                 // The header names and their order follow the grid columns.
-                string[] fruit = { "\"仕番\"", "\"仕入先\"", "\"取引区分\"", "\"出金日\"", "\"出金金額\"", "\"出金番号\"", "\"明細\"", "\"銀行ｺｰﾄﾞ\"", "\"手形番号\"", "\"満期日\"", "\"備考\"" };
-                ICCommons.FileWriter(string.Format("出金一覧表_{0}", date), fruit, dt2);
+                string[] tableHeader = { "\"仕番\"", "\"仕入先\"", "\"取引区分\"", "\"出金日\"", "\"出金金額\"", "\"出金番号\"", "\"明細\"", "\"銀行ｺｰﾄﾞ\"", "\"手形番号\"", "\"満期日\"", "\"備考\"" };
+                ICCommons.FileWriter(string.Format("出金一覧表_{0}", date), tableHeader, dt2);
             }
             finally
             {

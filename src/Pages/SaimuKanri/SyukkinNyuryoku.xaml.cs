@@ -1041,18 +1041,18 @@ WHERE
                     }
 
                     {
-                        // b_error actually means "some row has data". At least one row must be
-                        // filled, or the save stops with the required-input message.
-                        bool b_error = false;
+                        // At least one row must be filled, or the save stops with the
+                        // required-input message.
+                        bool b_hasData = false;
                         for (int irow = 0; irow < 6; irow++)
                         {
                             if (ChkRowdata(irow))
                             {
-                                b_error = true;
+                                b_hasData = true;
                                 break;
                             }
                         }
-                        if (!b_error)
+                        if (!b_hasData)
                         {
                             this.divTorihiki01.Focus();
                             ICCommons.ShowRequireMessageBox("出金データ");
@@ -1408,8 +1408,7 @@ WHERE
                 //月次集計チェック
                 //前月集計時　集計日以前は変更不可
                 //月次集計になければ。変更可
-                bool bhenkou = CheckShime(tbNengappi);
-                if (bhenkou)
+                if (CheckShime(tbNengappi))
                 {
                     MessageBox.Show("月次集計済みのデータです\n変更・削除は出来ません");
                     btnSakujo.IsEnabled = false;
@@ -1567,8 +1566,7 @@ WHERE
             // ★★月次集計チェック★★
             //前月集計時　集計日以前は変更不可
             //月次集計になければ変更可
-            bool bhenkou = CheckShime(tbNengappi);
-            if (bhenkou)
+            if (CheckShime(tbNengappi))
             {
                 tbNengappi.Focus();
                 MessageBox.Show("月次集計済みの出金日です\n登録は出来ません");
