@@ -578,11 +578,9 @@ namespace Smart.Pages.HanbaiKanri
         {
  
             // 単項目チェック
-            bool ret;
             // Input is validated before the busy flag and the wait cursor are set, so a failed
             // check never leaves the screen locked.
-            ret = ICValidatorBase.Validate(this.searchArea);
-            if (!ret)
+            if (!ICValidatorBase.Validate(this.searchArea))
             {
                 return;
             }
@@ -655,9 +653,7 @@ namespace Smart.Pages.HanbaiKanri
         {
  
             // 単項目チェック
-            bool ret;
-            ret = ICValidatorBase.Validate(this.searchArea);
-            if (!ret)
+            if (!ICValidatorBase.Validate(this.searchArea))
             {
                 return;
             }

@@ -34,11 +34,11 @@ namespace Smart.Pages.HanbaiKanri
         /// <summary>
         /// コンストラクタ
         /// </summary>
-        /// <param name="b"></param>
-        public JuchuNyuryoku(bool b)
+        /// <param name="isInsatu"></param>
+        public JuchuNyuryoku(bool isInsatu)
         {
             InitializeComponent();
-            this.isInsatu = b;
+            this.isInsatu = isInsatu;
         }
 
 
@@ -274,8 +274,7 @@ namespace Smart.Pages.HanbaiKanri
         /// </summary>
         private void Sinki(bool isInsatsu, Key acckey)
         {
-            bool resul = Insert();
-            if (resul)
+            if (Insert())
             {
                 if (isInsatsu)
                 {
@@ -305,9 +304,8 @@ namespace Smart.Pages.HanbaiKanri
 
         private void HenkoAndInsatsu(Key acckey)
         {
-            // Despite the name, this variable is true in change mode; nothing is done for a new
-            // order.
-            bool isSinki = this.IsHenkoMode(); //true:変更 false:新規
+            // Nothing is done for a new order.
+            bool isHenko = this.IsHenkoMode(); //true:変更 false:新規
 
             if (!this.Validate())
             {
@@ -318,7 +316,7 @@ namespace Smart.Pages.HanbaiKanri
                 return;
             }
 
-            if (isSinki)
+            if (isHenko)
             {
                 this.Update();
                 SeizoSiyoSyo(acckey);
@@ -1777,9 +1775,9 @@ WHERE o.ddate IS NULL AND o.orderNo = @orderNo ; ";
             //「参照：開く」画像ファイルの表示
             List<string> lstAbPath = this.PrintBlob(dr_01, colPrintF, 0);
 
-            foreach (string lstULPathItem in lstAbPath)
+            foreach (string abPath in lstAbPath)
             {
-                this.File_Hyouji(getUlPath + lstULPathItem);
+                this.File_Hyouji(getUlPath + abPath);
             }
         }
 
@@ -1851,10 +1849,10 @@ WHERE o.ddate IS NULL AND o.orderNo = @orderNo ; ";
 
             StringBuilder sb = new StringBuilder("");
             //実行フォルダのULpath.configのPathを取得
-            string me = System.IO.Path.Combine(System.Environment.CurrentDirectory,
+            string configPath = System.IO.Path.Combine(System.Environment.CurrentDirectory,
                 "ULpath.config");
             //①config自体が存在するか
-            if (!System.IO.File.Exists(me))
+            if (!System.IO.File.Exists(configPath))
             {
                 // Returns null when ULpath.config is missing; string concatenation with null then
                 // leaves only the relative part of the path.
@@ -1862,7 +1860,7 @@ WHERE o.ddate IS NULL AND o.orderNo = @orderNo ; ";
             }
 
             //②configの中身を取得
-            System.IO.StreamReader fs = new System.IO.StreamReader(me,
+            System.IO.StreamReader fs = new System.IO.StreamReader(configPath,
                                                System.Text.Encoding.GetEncoding("Shift_JIS"));
             // The file is read as Shift_JIS, and its content, without trailing line breaks,
             // becomes the folder path.

@@ -54,7 +54,7 @@ namespace Smart.Pages.HanbaiKanri
             //該当する売上プレに重ねて保存が出来ないように
             //売上処理済＝削除されているデータも取得する
 
-            var errTable = new DataTable();
+            var dt = new DataTable();
             ICSqlCommand cmd = ICSqlClient.CreateBuilder();
 
             var sb = new StringBuilder();
@@ -156,14 +156,14 @@ namespace Smart.Pages.HanbaiKanri
 
                 try
                 {
-                    errTable.Load(cmd.ExecuteReader(connection));
+                    dt.Load(cmd.ExecuteReader(connection));
                 }
                 finally
                 {
                     connection.Close();
                 }
             }
-            return errTable;
+            return dt;
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace Smart.Pages.HanbaiKanri
         /// <returns></returns>
         public DataTable selected_search()
         {
-            var errTable = new DataTable();
+            var dt = new DataTable();
             ICSqlCommand cmd = ICSqlClient.CreateBuilder();
 
             // An empty selection returns null rather than an empty table, and callers must allow
@@ -240,14 +240,14 @@ namespace Smart.Pages.HanbaiKanri
 
                 try
                 {
-                    errTable.Load(cmd.ExecuteReader(connection));
+                    dt.Load(cmd.ExecuteReader(connection));
                 }
                 finally
                 {
                     connection.Close();
                 }
             }
-            return errTable;
+            return dt;
         }
 
         private bool IsNullOrEmptyAllSunpo()

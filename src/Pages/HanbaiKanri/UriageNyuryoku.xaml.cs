@@ -3117,9 +3117,7 @@ WHERE
         private void tbItemNO1_ICValueChanged(object sender, EventArgs e)
         {
             //消費税チェック
-            bool bl_first = false;
-            bl_first = IsSyouhizei((ICTextBox)sender);
-            if (bl_first)
+            if (IsSyouhizei((ICTextBox)sender))
             {
                 // The code is cleared, but the lookup below still runs for this sender and then
                 // clears the row's order number.
@@ -3142,9 +3140,7 @@ WHERE
         private void tbItemNO2_ICValueChanged(object sender, EventArgs e)
         {
             //消費税チェック
-            bool bl_first = false;
-            bl_first = IsSyouhizei((ICTextBox)sender);
-            if (bl_first)
+            if (IsSyouhizei((ICTextBox)sender))
             {
                 MessageBox.Show("売上入力で消費税は使用しません");
                 tbItemNO2.ICSetValue(string.Empty);
@@ -3163,9 +3159,7 @@ WHERE
         //行3の商品コード変更
         private void tbItemNO3_ICValueChanged(object sender, EventArgs e)
         {
-            bool bl_first = false;
-            bl_first = IsSyouhizei((ICTextBox)sender);
-            if (bl_first)
+            if (IsSyouhizei((ICTextBox)sender))
             {
                 MessageBox.Show("売上入力で消費税は使用しません");
                 tbItemNO3.ICSetValue(string.Empty);
@@ -3184,9 +3178,7 @@ WHERE
         //行4の商品コード変更
         private void tbItemNO4_ICValueChanged(object sender, EventArgs e)
         {
-            bool bl_first = false;
-            bl_first = IsSyouhizei((ICTextBox)sender);
-            if (bl_first)
+            if (IsSyouhizei((ICTextBox)sender))
             {
                 MessageBox.Show("売上入力で消費税は使用しません");
                 tbItemNO4.ICSetValue(string.Empty);
@@ -3205,9 +3197,7 @@ WHERE
         //行5の商品コード変更
         private void tbItemNO5_ICValueChanged(object sender, EventArgs e)
         {
-            bool bl_first = false;
-            bl_first = IsSyouhizei((ICTextBox)sender);
-            if (bl_first)
+            if (IsSyouhizei((ICTextBox)sender))
             {
                 MessageBox.Show("売上入力で消費税は使用しません");
                 tbItemNO5.ICSetValue(string.Empty);
@@ -3226,9 +3216,7 @@ WHERE
         //行6の商品コード変更
         private void tbItemNO6_ICValueChanged(object sender, EventArgs e)
         {
-            bool bl_first = false;
-            bl_first = IsSyouhizei((ICTextBox)sender);
-            if (bl_first)
+            if (IsSyouhizei((ICTextBox)sender))
             {
                 MessageBox.Show("売上入力で消費税は使用しません");
                 tbItemNO6.ICSetValue(string.Empty);

@@ -36,7 +36,7 @@ namespace Smart.Pages.KoubaiKanri
             DataTable jtable = new DataTable();
             // Filters are added as parameters through the builder. Only the fixed SQL and the
             // unbooked clause are literal text.
-            ICSqlCommand objJigyosyo = ICSqlClient.CreateBuilder();
+            ICSqlCommand cmd = ICSqlClient.CreateBuilder();
             string sql = @"SELECT
   row_number() OVER (ORDER BY o.deliverydate, i.itemNO, o.itemname, o.orderNO) as bango
  ,i.itemNo as itemno
@@ -74,7 +74,7 @@ namespace Smart.Pages.KoubaiKanri
    --LEFT OUTER JOIN t_buy       b ON o.orderNO = b.orderNO AND b.ddate IS NULL
  WHERE o.ddate IS NULL ";
 
-            objJigyosyo.AppendQuery(sql);
+            cmd.AppendQuery(sql);
 
             //全件・未回答区分
             if (rbAllShiire.IsChecked.Value == true)
@@ -84,23 +84,23 @@ namespace Smart.Pages.KoubaiKanri
             {
                 // Unbooked means no live t_buy row (ddate IS NULL) refers to the order. Purchases
                 // whose ddate is set do not count, so such orders still appear here.
-                objJigyosyo.AppendQuery(@" AND (select count(*) from t_buy where orderNO = o.orderNO AND t_buy.ddate IS NULL) < 1");
+                cmd.AppendQuery(@" AND (select count(*) from t_buy where orderNO = o.orderNO AND t_buy.ddate IS NULL) < 1");
             }
 
             // Each filter is appended only when its text is non-empty, so blank fields widen the
             // search instead of matching empty values.
-            objJigyosyo.AddIsNotNullOrEmpty(" AND s.supplierNO = {0} ", "@supplierNO", tbShiiresakiNo.Text);
-            objJigyosyo.AddIsNotNullOrEmpty(" AND c.clientNO = {0} ", "@clientNO", tb_tcd.Text);
-            objJigyosyo.AddIsNotNullOrEmpty(" AND m.materialdiv = {0} ", "@materialdiv", tbDansyuNO.Text);
-            objJigyosyo.AddIsNotNullOrEmpty(" AND m.materialNO = {0} ", "@materialNO", tbZaishitsuNO.Text);
-            objJigyosyo.AddIsNotNullOrEmpty(" AND o.patternCD = {0} ", "@patternCD", tbKataNO.Text);
-            objJigyosyo.AddLikeIsNotNullOrEmpty(" AND o.biko LIKE {0} ", "@biko", tbBiko.Text, true, true);
-            objJigyosyo.AddIsNotNullOrEmpty(" AND i.itemNO = {0} ", "@shohinNo", tb_sNO.Text);
-            objJigyosyo.AddLikeIsNotNullOrEmpty(" AND o.itemname LIKE {0} ", "@shohinNm", tb_sname.Text, true, true);
-            objJigyosyo.AddIsNotNullOrEmpty(" AND o.orderNO >= {0} ", "@ordernoFrom", tbOrderNo_f.Text);
-            objJigyosyo.AddIsNotNullOrEmpty(" AND o.orderNO <= {0} ", "@ordernoTo", tbOrderNo_t.Text);
-            objJigyosyo.AddIsNotNullOrEmpty(" AND o.deliverydate >= {0} ", "@noukiFrom", tb_nokifrom.Text);
-            objJigyosyo.AddIsNotNullOrEmpty(" AND o.deliverydate <= {0} ", "@noukiTo", tb_nokito.Text);
+            cmd.AddIsNotNullOrEmpty(" AND s.supplierNO = {0} ", "@supplierNO", tbShiiresakiNo.Text);
+            cmd.AddIsNotNullOrEmpty(" AND c.clientNO = {0} ", "@clientNO", tb_tcd.Text);
+            cmd.AddIsNotNullOrEmpty(" AND m.materialdiv = {0} ", "@materialdiv", tbDansyuNO.Text);
+            cmd.AddIsNotNullOrEmpty(" AND m.materialNO = {0} ", "@materialNO", tbZaishitsuNO.Text);
+            cmd.AddIsNotNullOrEmpty(" AND o.patternCD = {0} ", "@patternCD", tbKataNO.Text);
+            cmd.AddLikeIsNotNullOrEmpty(" AND o.biko LIKE {0} ", "@biko", tbBiko.Text, true, true);
+            cmd.AddIsNotNullOrEmpty(" AND i.itemNO = {0} ", "@shohinNo", tb_sNO.Text);
+            cmd.AddLikeIsNotNullOrEmpty(" AND o.itemname LIKE {0} ", "@shohinNm", tb_sname.Text, true, true);
+            cmd.AddIsNotNullOrEmpty(" AND o.orderNO >= {0} ", "@ordernoFrom", tbOrderNo_f.Text);
+            cmd.AddIsNotNullOrEmpty(" AND o.orderNO <= {0} ", "@ordernoTo", tbOrderNo_t.Text);
+            cmd.AddIsNotNullOrEmpty(" AND o.deliverydate >= {0} ", "@noukiFrom", tb_nokifrom.Text);
+            cmd.AddIsNotNullOrEmpty(" AND o.deliverydate <= {0} ", "@noukiTo", tb_nokito.Text);
 
             // Index 2 is シート. Those orders are matched on sheetwidth/sheetstream, which is why the
             // depth fields are made read-only in cbbSunpoKubun_SelectionChanged, and the IOdiv
@@ -108,38 +108,38 @@ namespace Smart.Pages.KoubaiKanri
             if (cbbSunpoKubun.SelectedIndex == 2)
             {
                 // シート
-                objJigyosyo.AddIsNotNullOrEmpty(" AND o.sheetwidth >= {0} ", "@sunpoNagasaFrom", tbNaga_f.Text);
-                objJigyosyo.AddIsNotNullOrEmpty(" AND o.sheetwidth <= {0} ", "@sunpoNagasaTo", tbNaga_t.Text);
-                objJigyosyo.AddIsNotNullOrEmpty(" AND o.sheetstream  >= {0} ", "@sunpoHabaFrom", tbHaba_f.Text);
-                objJigyosyo.AddIsNotNullOrEmpty(" AND o.sheetstream  <= {0} ", "@sunpoHabaTo", tbHaba_t.Text);
+                cmd.AddIsNotNullOrEmpty(" AND o.sheetwidth >= {0} ", "@sunpoNagasaFrom", tbNaga_f.Text);
+                cmd.AddIsNotNullOrEmpty(" AND o.sheetwidth <= {0} ", "@sunpoNagasaTo", tbNaga_t.Text);
+                cmd.AddIsNotNullOrEmpty(" AND o.sheetstream  >= {0} ", "@sunpoHabaFrom", tbHaba_f.Text);
+                cmd.AddIsNotNullOrEmpty(" AND o.sheetstream  <= {0} ", "@sunpoHabaTo", tbHaba_t.Text);
             }
             else
             {
                 // 規格
-                objJigyosyo.AddIsNotNullOrEmpty(" AND o.length >= {0} ", "@sunpoNagasaFrom", tbNaga_f.Text);
-                objJigyosyo.AddIsNotNullOrEmpty(" AND o.length <= {0} ", "@sunpoNagasaTo", tbNaga_t.Text);
-                objJigyosyo.AddIsNotNullOrEmpty(" AND o.width  >= {0} ", "@sunpoHabaFrom", tbHaba_f.Text);
-                objJigyosyo.AddIsNotNullOrEmpty(" AND o.width  <= {0} ", "@sunpoHabaTo", tbHaba_t.Text);
-                objJigyosyo.AddIsNotNullOrEmpty(" AND o.height >= {0} ", "@sunpoHukasaFrom", tbFuka_f.Text);
-                objJigyosyo.AddIsNotNullOrEmpty(" AND o.height <= {0} ", "@sunpoHukasaTo", tbFuka_t.Text);
+                cmd.AddIsNotNullOrEmpty(" AND o.length >= {0} ", "@sunpoNagasaFrom", tbNaga_f.Text);
+                cmd.AddIsNotNullOrEmpty(" AND o.length <= {0} ", "@sunpoNagasaTo", tbNaga_t.Text);
+                cmd.AddIsNotNullOrEmpty(" AND o.width  >= {0} ", "@sunpoHabaFrom", tbHaba_f.Text);
+                cmd.AddIsNotNullOrEmpty(" AND o.width  <= {0} ", "@sunpoHabaTo", tbHaba_t.Text);
+                cmd.AddIsNotNullOrEmpty(" AND o.height >= {0} ", "@sunpoHukasaFrom", tbFuka_f.Text);
+                cmd.AddIsNotNullOrEmpty(" AND o.height <= {0} ", "@sunpoHukasaTo", tbFuka_t.Text);
 
                 // Inner (0) or outer (1) is filtered on IOdiv only when at least one size bound is
                 // typed. With every size box empty, both indexes return orders of either division.
                 if (cbbSunpoKubun.SelectedIndex == 0 && !IsNullOrEmptyAllSunpo())
-                    objJigyosyo.AddIsNotNullOrEmpty(" AND o.IOdiv = {0}", "@IOdiv", 0);
+                    cmd.AddIsNotNullOrEmpty(" AND o.IOdiv = {0}", "@IOdiv", 0);
                 else if (cbbSunpoKubun.SelectedIndex == 1 && !IsNullOrEmptyAllSunpo())
-                    objJigyosyo.AddIsNotNullOrEmpty(" AND o.IOdiv = {0}", "@IOdiv", 1);
+                    cmd.AddIsNotNullOrEmpty(" AND o.IOdiv = {0}", "@IOdiv", 1);
             }
 
             // This ORDER BY sorts by supplier, while bango is numbered by item name, so No may not
             // run in order down the grid.
-            objJigyosyo.AppendQuery(" ORDER BY o.deliverydate, s.supplierno, i.itemNO, o.orderNO;");
+            cmd.AppendQuery(" ORDER BY o.deliverydate, s.supplierno, i.itemNO, o.orderNO;");
             using (SqlConnection objConnection = ICSqlClient.CreateConnection())
             {
                 objConnection.Open();
                 try
                 {
-                    jtable.Load(objJigyosyo.ExecuteReader(objConnection));
+                    jtable.Load(cmd.ExecuteReader(objConnection));
                 }
                 finally
                 {
@@ -155,7 +155,7 @@ namespace Smart.Pages.KoubaiKanri
         public DataTable selected_search()
         {
             DataTable jtable = new DataTable();
-            ICSqlCommand objJigyosyo = ICSqlClient.CreateBuilder();
+            ICSqlCommand cmd = ICSqlClient.CreateBuilder();
             // With no ticked orders this returns null rather than an empty table. make_selected
             // binds that null, which empties the lower grid.
             if (sel.Count == 0)
@@ -215,14 +215,14 @@ namespace Smart.Pages.KoubaiKanri
             }
             sb.Append(" )");
             sb.Append(" ORDER BY o.deliverydate, s.supplierno, o.itemname, o.orderNO");
-            objJigyosyo.AppendQuery(sb.ToString());
+            cmd.AppendQuery(sb.ToString());
 
             using (SqlConnection objConnection = ICSqlClient.CreateConnection())
             {
                 objConnection.Open();
                 try
                 {
-                    jtable.Load(objJigyosyo.ExecuteReader(objConnection));
+                    jtable.Load(cmd.ExecuteReader(objConnection));
                 }
                 finally
                 {

@@ -621,7 +621,7 @@ ORDER BY detailsNO;
             // not stay attached to a different item.
             _ord[ai_row - 1].Text = "";
 
-            var itemNo = ICCommonQuery.GetItemCD(tbItemNO);
+            var itemCD = ICCommonQuery.GetItemCD(tbItemNO);
             ICSqlCommand cmd = ICSqlClient.CreateBuilder();
             // The name is built from parts that drop out with their separator when null. Name "A",
             // no division, no material, width 300 and length 400 give "A 300X400".
@@ -640,7 +640,7 @@ WHERE I.ddate IS NULL
 AND   I.ItemCD = @itemcd
 ";
             cmd.AppendQuery(query);
-            cmd.AddParameter("@itemcd", itemNo);
+            cmd.AddParameter("@itemcd", itemCD);
 
             using (SqlConnection cn = ICSqlClient.CreateConnection())
             {
@@ -809,7 +809,7 @@ AND   I.ItemCD = @itemcd
 
         #region 各種チェック
         //仕入先マスタ存在チェック
-        private bool Exist_tokui()
+        private bool Exist_shiiresaki()
         {
             if (string.IsNullOrEmpty(tbShiireNO.Text))
             {
@@ -1655,15 +1655,15 @@ WHERE
                 if (IsFKeyDupe()) return;
 
                 _btnFlg = true;
-                ShiireJuchu ShiireJuchu = new ShiireJuchu();
-                ShiireJuchu.ps_tcd = this.tbShiireNO.Text;
-                ShiireJuchu.linCount = LinCount();
-                ShiireJuchu.ShowDialog();
-                if (ShiireJuchu.pr_rtn == null)
+                ShiireJuchu wndShiireJuchu = new ShiireJuchu();
+                wndShiireJuchu.ps_tcd = this.tbShiireNO.Text;
+                wndShiireJuchu.linCount = LinCount();
+                wndShiireJuchu.ShowDialog();
+                if (wndShiireJuchu.pr_rtn == null)
                 {
                     return;
                 }
-                Hanei(ShiireJuchu.pr_rtn);
+                Hanei(wndShiireJuchu.pr_rtn);
                 Dispatcher.BeginInvoke(new Action(() => this.tbShiireNO.Focus()));
             }
             finally
@@ -2009,8 +2009,7 @@ WHERE
                     // left untouched.
                     tbDenpyoNo.IsValid = false;
                     ICCommons.ShowNoDataMessageBox();
-                    System.Windows.Threading.Dispatcher da = Dispatcher;
-                    da.BeginInvoke(new Action(() => tbDenpyoNo.Focus()));
+                    Dispatcher.BeginInvoke(new Action(() => tbDenpyoNo.Focus()));
 
                     return;
                 }
@@ -2040,8 +2039,7 @@ WHERE
                 foreach (DataRow rw in dt_list.Rows)
                 {
                     // detailsNO 1 to 6 maps to row index 0 to 5; any other value is ignored.
-                    string s_fi = rw["detailsNO"].ToString();
-                    switch (s_fi)
+                    switch (rw["detailsNO"].ToString())
                     {
                         case "1":
                             SetDbdata2Screen(0, rw);
@@ -2233,9 +2231,7 @@ WHERE
         {
             // Ins_data has already shown the duplicate message when it returns false, so this
             // shows it a second time.
-            bool b = Ins_data();
-
-            if (b)
+            if (Ins_data())
             {
                 //納品書
                 if (isInsatsu)
@@ -2666,9 +2662,9 @@ WHERE
             ICTextBox tb;
 
             //仕入先存在チェック
-            if (!Exist_tokui())
+            if (!Exist_shiiresaki())
             {
-                // Only the supplier box is marked invalid; an empty supplier passes Exist_tokui.
+                // Only the supplier box is marked invalid; an empty supplier passes Exist_shiiresaki.
                 tb = tbShiireNO;
                 tb.IsValid = false;
                 ICCommons.ShowIncorrectMessageBox("仕入先コード");
@@ -2722,18 +2718,18 @@ WHERE
             chkTextBoxes.AddRange(_price);
             chkTextBoxes.AddRange(_total);
 
-            bool _fed = false;
+            bool isExist = false;
 
             foreach (ICTextBox itemTextBox in chkTextBoxes)
             {
                 if (!string.IsNullOrEmpty(itemTextBox.Text))
                 {
-                    _fed = true;
+                    isExist = true;
                     break;
                 }
 
             }
-            if (!_fed)
+            if (!isExist)
             {
                 //入力は1行必須
                 tbItemNO1.Focus();
@@ -2857,8 +2853,7 @@ WHERE
                 this.tbTotal.ICSetValue(string.Empty);
                 return;
             }
-            decimal tt = d1 + d2 + d3 + d4 + d5 + d6;
-            this.tbTotal.ICSetValue(tt);
+            this.tbTotal.ICSetValue(d1 + d2 + d3 + d4 + d5 + d6);
 
             // The tax rate is reloaded on every total change.
             Tax_serch();
