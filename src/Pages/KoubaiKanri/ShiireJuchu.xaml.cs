@@ -588,7 +588,6 @@ namespace Smart.Pages.KoubaiKanri
             }
         }
 
-        //// 3.05対応 ここから追加
         ///<summary>
         ///規格処分の寸法関連のTextBox(長さ・幅・深さ)がすべて空白かの判定を行う
         ///</summary>
@@ -602,7 +601,5 @@ namespace Smart.Pages.KoubaiKanri
                 string.IsNullOrEmpty(tbFuka_f.Text) &&
                 string.IsNullOrEmpty(tbFuka_t.Text);
         }
-
-        //// 3.05対応 ここまで追加
     }
 }
