@@ -157,13 +157,13 @@ WHERE
         #endregion
 
         #region 画面を開く
-        public static DataRow ShowDialog( string shiiresakiNo ,bool b)
+        public static DataRow ShowDialog( string shiiresakiNo ,bool isButtonVisibility)
         {
 
             ShiiresakiKensaku win = new ShiiresakiKensaku();
 
             // ダウンロードボタン有効/無効フラグ
-            ps_isButtonVisibility = b;
+            ps_isButtonVisibility = isButtonVisibility;
 
             // 初期値入れる
             win.tbShiireNO.ICSetValue(shiiresakiNo);

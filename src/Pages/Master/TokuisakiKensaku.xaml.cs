@@ -217,16 +217,16 @@ WHERE
         /// <summary>
         /// 画面を起動するメソッド
         /// </summary>
-        /// <param name="b">[ダウンロード][印刷]ボタンを表示 true:する false:しない</param>
+        /// <param name="isButtonVisibility">[ダウンロード][印刷]ボタンを表示 true:する false:しない</param>
         /// <returns></returns>
-        public static DataRow ShowDialog(bool b)
+        public static DataRow ShowDialog(bool isButtonVisibility)
         {
             //自画面を呼び出し
             
             TokuisakiKensaku win = new TokuisakiKensaku();
 
             //ダウンロード、印刷ボタンの表示・非表示を判定
-            ps_isButtonVisibility = b;
+            ps_isButtonVisibility = isButtonVisibility;
 
             // 画面のダイアログを開く。
             // ダイアログOKが返ってきた場合は、Nullを返して終了

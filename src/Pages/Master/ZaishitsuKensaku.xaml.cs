@@ -134,12 +134,12 @@ WHERE
         /// <summary>
         /// 表示
         /// </summary>
-        public static DataRow ShowDialog(string zaishitsuNo, string dansyuNO, bool b)
+        public static DataRow ShowDialog(string zaishitsuNo, string dansyuNO, bool isButtonVisibility)
         {
             var frm = new ZaishitsuKensaku();
 
             // Must be set before ShowDialog, because Loaded reads it while the window opens.
-            ps_isButtonVisibility = b;
+            ps_isButtonVisibility = isButtonVisibility;
 
             // フォーム表示
             bool? res = frm.ShowDialog();

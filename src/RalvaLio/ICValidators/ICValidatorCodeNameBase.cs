@@ -19,14 +19,14 @@ namespace Smart.RalvaLio.ICValidators
         {
             // The name lookup runs even for empty input, so the name field is cleared or filled on
             // every check.
-            bool ctrl = SetNameCtrlText(sender as TextBox);
+            bool hasName = SetNameCtrlText(sender as TextBox);
             if (string.IsNullOrEmpty(value))
             {
                 // Empty input is valid; only a code that finds no name, or a missing name field,
                 // fails.
                 return true;
             }
-            return ctrl;
+            return hasName;
         }
 
         /// <summary>
