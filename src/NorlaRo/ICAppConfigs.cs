@@ -21,8 +21,7 @@ namespace Smart.NorlaRo
             // connection string here.
             get 
             {
-                string result = Properties.Settings.Default["DBConnection"] as string;
-                return result;
+                return Properties.Settings.Default["DBConnection"] as string;
             }
         }
 

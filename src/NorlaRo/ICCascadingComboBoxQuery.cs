@@ -23,8 +23,7 @@ namespace Smart.NorlaRo
 
         public static DataTable KB(string kscode)
         {
-            DataTable dt = new DataTable();
-            return dt;
+            return new DataTable();
         }
         
     }

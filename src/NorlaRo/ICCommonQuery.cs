@@ -423,9 +423,7 @@ namespace Smart.NorlaRo
                 {
                     // If there are no matches or the record has been deleted, the method returns
                     // whatever ObjectToString makes of null.
-                    string result = ICCommons.ObjectToString(sc.ExecuteScalar(con));
-
-                    return result;
+                    return ICCommons.ObjectToString(sc.ExecuteScalar(con));
                 }
                 finally
                 {
@@ -467,9 +465,7 @@ namespace Smart.NorlaRo
                 con.Open();
                 try
                 {
-                    string result = ICCommons.ObjectToString(sc.ExecuteScalar(con));
-
-                    return result;
+                    return ICCommons.ObjectToString(sc.ExecuteScalar(con));
                 }
                 finally
                 {
@@ -572,9 +568,7 @@ namespace Smart.NorlaRo
                 con.Open();
                 try
                 {
-                    string result = ICCommons.ObjectToString(sc.ExecuteScalar(con));
-
-                    return result;
+                    return ICCommons.ObjectToString(sc.ExecuteScalar(con));
                 }
                 finally
                 {
@@ -605,9 +599,7 @@ namespace Smart.NorlaRo
                 con.Open();
                 try
                 {
-                    string result = ICCommons.ObjectToString(sc.ExecuteScalar(con));
-
-                    return result;
+                    return ICCommons.ObjectToString(sc.ExecuteScalar(con));
                 }
                 finally
                 {

@@ -96,8 +96,7 @@ namespace Smart.NorlaRo
         private static void WriteLine(StreamWriter sw, string text)
         {
             string time = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
-            string arg = string.Format("{0},{1}", time, text);
-            sw.WriteLine(arg);
+            sw.WriteLine(string.Format("{0},{1}", time, text));
             // Closes the writer here, so each stream takes exactly one line. The caller's using
             // block then disposes an already-closed writer.
             sw.Close();
@@ -273,8 +272,7 @@ namespace Smart.NorlaRo
             List<FileInfo> deleteTarget = new List<FileInfo>();
 
             // ログ保存期間より前のファイルを削除対象とする
-            DateTime ret = DateTime.Now.AddDays(ICAppConfigs.LogRetentionDate*-1);
-            string retdate = ret.ToString("yyyyMMdd");
+            string retdate = DateTime.Now.AddDays(ICAppConfigs.LogRetentionDate*-1).ToString("yyyyMMdd");
             
             foreach (FileInfo f in files)
             {

@@ -86,8 +86,7 @@ namespace Smart.NorlaRo
             
             // The query is a format string, and {0} is replaced with the parameter name. Literal
             // braces in the query must therefore be doubled, or Format throws.
-            string temp = string.Format(query, name);
-            _query += temp;
+            _query += string.Format(query, name);
             AddParameter(name, value);
             
             return true;
@@ -346,8 +345,7 @@ namespace Smart.NorlaRo
             {
                 // Null values print as empty after "=", and values are written with no quoting or
                 // escaping.
-                string temp = string.Format("{0} = {1}", name, _params[name]);
-                sb.AppendLine(temp);
+                sb.AppendLine(string.Format("{0} = {1}", name, _params[name]));
             }
             return sb.ToString();
         }
@@ -361,8 +359,7 @@ namespace Smart.NorlaRo
         {
             string msg = ex.Message;
             string sql = CreateLogText();
-            string arg = string.Format("{0}\n{1}", msg, sql);
-            ICLogs.WriteError(arg);
+            ICLogs.WriteError(string.Format("{0}\n{1}", msg, sql));
         }
 
         /// <summary>

@@ -130,8 +130,7 @@ namespace Smart.RalvaLio
             ClearIsValid();
             // The current Text is checked, so a number already formatted on LostFocus is validated
             // with its commas.
-            bool res = ICValidatorBase.Validate(this, Text, _errorMessage);
-            return res;
+            return ICValidatorBase.Validate(this, Text, _errorMessage);
         }
 
         /// <summary>

@@ -371,8 +371,7 @@ WHERE torder.ddate IS NULL
             {
                 this.Cursor = Cursors.Wait;
 
-                DataTable dt = new DataTable();
-                dt = Select();
+                DataTable dt = Select();
 
                 if (dt.Rows.Count == 0)
                 {

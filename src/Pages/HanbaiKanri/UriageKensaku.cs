@@ -161,11 +161,10 @@ namespace Smart.Pages.HanbaiKanri
             {
                 // カーソルを矢印付砂時計にする
                 this.Cursor = Cursors.Wait;
-                DataTable dtOrg = new DataTable();
 
                 // The query runs again with the current conditions, so the CSV can differ from
                 // what the grid shows if conditions changed after the last search.
-                dtOrg = this.Select();
+                DataTable dtOrg = this.Select();
 
                 if (dtOrg.Rows.Count == 0)
                 {
@@ -250,12 +249,10 @@ namespace Smart.Pages.HanbaiKanri
                     return;
                 }
 
-                DataTable dtReport = dt;
-
                 var report = new Reports.UriageReport();
 
                 // データソースにデータテーブルを設定
-                report.DataSource = dtReport;
+                report.DataSource = dt;
 
                 // 社名を設定して印刷処理
                 var corporation = ICCommonQuery.GetCompanyName();

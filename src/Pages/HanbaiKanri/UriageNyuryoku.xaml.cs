@@ -858,8 +858,6 @@ ORDER BY detailsNO;
         /// </summary>
         public void Tax_serch()
         {
-            DataTable dt_list = new DataTable();
-
             var sqlCmd = ICSqlClient.CreateBuilder();
             StringBuilder sbr = new StringBuilder();
 

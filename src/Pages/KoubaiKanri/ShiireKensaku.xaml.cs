@@ -306,10 +306,9 @@ WHERE tbuy.ddate IS NULL
             {
                 this.Cursor = Cursors.Wait;
 
-                DataTable dataTable = new DataTable();
                 // The export runs the same query as the grid, so the current conditions apply
                 // rather than whatever is already shown.
-                dataTable = Select();
+                DataTable dataTable = Select();
 
                 // With no rows, a message is shown and no file is written. The finally block still
                 // restores the cursor.

@@ -260,7 +260,7 @@ ORDER BY detailsNO;
                                 throw;
                             }
                         }
-                        catch (Exception Ex)
+                        catch (Exception)
                         {
                             ts.Rollback();  //異常発生時は処理をすべて戻す
                             ICCommons.ShowInsertErrorMessageBox();
@@ -460,7 +460,7 @@ ORDER BY detailsNO;
                             }
                             #endregion
                         }
-                        catch (Exception Ex)
+                        catch (Exception)
                         {
                             ts.Rollback();  //異常発生時は処理をすべて戻す
                             ICCommons.ShowInsertErrorMessageBox();

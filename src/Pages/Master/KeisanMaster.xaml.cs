@@ -588,7 +588,7 @@ namespace Smart.Pages.Master
 								throw;
 							}
 						}
-						catch (Exception unknownEx)
+						catch (Exception)
 						{
 							// 例外発生。ロールバックしてシステムエラーをスロー。
 							tr.Rollback();
@@ -677,7 +677,7 @@ namespace Smart.Pages.Master
 								tr.Commit();
 							}
 						}
-						catch (Exception unknownEx)
+						catch (Exception)
 						{
 							tr.Rollback();
 							// システムエラーをスロー
@@ -727,7 +727,7 @@ namespace Smart.Pages.Master
 								tr.Commit();
 							}
 						}
-						catch (Exception unknownEx)
+						catch (Exception)
 						{
 							tr.Rollback();
 							// システムエラーをスロー

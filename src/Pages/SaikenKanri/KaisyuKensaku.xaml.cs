@@ -695,7 +695,6 @@ namespace Smart.Pages.SaikenKanri
         {
             // Only a row with a bill serial can be flagged. Projected rows have no serial, so both
             // buttons turn off for them.
-            var selectedItem = selectgrid.SelectedItems.ToString();
             DataRow selected = ICCommons.GetSelectedDataRow(selectgrid);
 
             if (selected == null)

@@ -352,8 +352,7 @@ namespace Smart.Pages.SaikenKanri
             try
             {
                 this.Cursor = Cursors.Wait;
-                DataTable ds = new DataTable();
-                ds = Select();
+                DataTable ds = Select();
 
                 // The copy creates every column as string, because Columns.Add(name) has no type.
                 // That lets the loop below assign string.Empty and trimmed date text to columns

@@ -348,8 +348,7 @@ WHERE p.ddate IS NULL
             {
                 this.Cursor = Cursors.Wait;
 
-                DataTable dt = new DataTable();
-                dt = Select();
+                DataTable dt = Select();
                 //CSVダウンロード用にデータ加工
                 DataTable dt2 = CopyDataTable(dt);
                 // The report-only columns and dealdiv are blanked, so only the grid's fields carry
