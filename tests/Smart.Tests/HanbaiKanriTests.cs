@@ -188,6 +188,16 @@ namespace Smart.Tests
         }
 
         [Fact]
+        public void 丁取りは最大巾に収まる数までにする()
+        {
+            // 1丁 390、2丁 744 → 750、3丁 1106 → 1110。最大巾 1000 に収まるのは 2丁まで
+            Juchu_SekkeiCalc.SekkeiSunpo r = Juchu_SekkeiCalc.CalcSheetCal(Calc(1000), 0, 300, 200, 150);
+
+            Assert.Equal(2, r.chodori);
+            Assert.Equal(750, r.kodachiSheetSunpoHaba);
+        }
+
+        [Fact]
         public void 外寸法は長さと巾をそのまま使い面4だけに加算しフラップはvalEで計算する()
         {
             Juchu_SekkeiCalc.SekkeiSunpo r = Juchu_SekkeiCalc.CalcSheetCal(Calc(0), 1, 300, 201, 150);

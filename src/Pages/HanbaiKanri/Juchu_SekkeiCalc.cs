@@ -341,16 +341,21 @@ namespace Smart.Pages.HanbaiKanri
                 //丁合わずでの数
                 int nRatio = 1;
 
-                // Adds one box across per pass and stops at the first count whose width reaches or
-                // passes valM. With valM 1000 and the numbers above, the loop stops at 3 and
-                // chodori becomes 3.
+                // Adds one box across per pass while the width for one more box stays within valM.
+                // With valM 1000 and the numbers below, two boxes fit and chodori becomes 2.
                 while(MAX_HABA > kodachiSheetSunpoHaba)
                 {
-                    nRatio = nRatio + 1;
-                    // Width for nRatio boxes side by side: the summed width times the count, plus
+                    // Width for nRatio + 1 boxes side by side: the summed width times the count, plus
                     // valJ added once, rounded up to a multiple of valO. With width sum 400, valJ
                     // 20 and valO 10: two boxes give 820, three give 1220.
-                    kodachiSheetSunpoHaba = (int)Math.Ceiling(((decimal)(result.c13_habaMenGokei * nRatio) + SEIBUN) / (decimal)SHLINK_HABA) * SHLINK_HABA;
+                    int nextHaba = (int)Math.Ceiling(((decimal)(result.c13_habaMenGokei * (nRatio + 1)) + SEIBUN) / (decimal)SHLINK_HABA) * SHLINK_HABA;
+                    //最大幅を超える数は取らない
+                    if (MAX_HABA < nextHaba)
+                    {
+                        break;
+                    }
+                    nRatio = nRatio + 1;
+                    kodachiSheetSunpoHaba = nextHaba;
                 }
 
                 // Only written when the single-box width is positive and below valM; otherwise
